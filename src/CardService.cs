@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Brarovo.Card.Presentation.Controller;
 using Brarovo.Card.Presentation.DTO;
+using Brarovo.Card.Presentation.Interface;
 
 namespace Brarovo.Card.Presentation
 {

@@ -6,6 +6,11 @@ using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Presentation.DTO;
 using ActivityStatus = Brarovo.Card.Domain.BO.ActivityStatus;
 using IntervalType = Brarovo.Card.Domain.BO.IntervalType;
+using Account = Brarovo.Card.Domain.BO.Account;
+using CardAccessor = Brarovo.Card.Domain.BO.CardAccessor;
+using Client = Brarovo.Card.Domain.BO.Client;
+using CounterType = Brarovo.Card.Domain.BO.CounterType;
+using Organization = Brarovo.Card.Domain.BO.Organization;
 
 namespace Brarovo.Card.Presentation.Controller
 {

@@ -12,6 +12,7 @@ using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Presentation.Assembler;
 using Brarovo.Card.Presentation.DTO;
+using Brarovo.Card.Presentation.Interface;
 using Brarovo.Card.Presentation.Otis;
 #endregion
 
@@ -457,7 +458,7 @@ namespace Brarovo.Card.Presentation.Controller
 
         protected void ValidateRegistration(Domain.BO.RegisteredServer registeredServer)
         {
-            if (registeredServer.Status == Domain.BO.ServerInstanceStatus.BANNEDSERVER)
+            if (registeredServer.Status == Domain.BO.ServerInstanceStatus.Banned)
             {
                 throw CreateBanException(registeredServer.InstanceName, registeredServer.BanReason);
             }

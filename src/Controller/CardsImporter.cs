@@ -16,6 +16,9 @@ using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Presentation.DTO;
+using AccessorGroup = Brarovo.Card.Domain.BO.AccessorGroup;
+using CardAccessor = Brarovo.Card.Domain.BO.CardAccessor;
+using Client = Brarovo.Card.Domain.BO.Client;
 
 namespace Brarovo.Card.Presentation.Controller
 {

@@ -6,6 +6,10 @@ using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Presentation.DTO;
+using CardAccessor = Brarovo.Card.Domain.BO.CardAccessor;
+using Client = Brarovo.Card.Domain.BO.Client;
+using CounterType = Brarovo.Card.Domain.BO.CounterType;
+using Organization = Brarovo.Card.Domain.BO.Organization;
 
 namespace Brarovo.Card.Presentation.Controller {
   internal class CardsUpdater : AbstractCardsImporter {

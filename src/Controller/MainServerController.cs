@@ -32,6 +32,8 @@ using ScheduledTask = Brarovo.Card.Domain.BO.ScheduledTask;
 using Service = Brarovo.Card.Domain.BO.Service;
 using ServiceType = Brarovo.Card.Domain.BO.ServiceType;
 using SystemServicesRegister = Brarovo.Card.Domain.BO.SystemServicesRegister;
+using RegisteredServer = Brarovo.Card.Domain.BO.RegisteredServer;
+using ServerInstanceStatus = Brarovo.Card.Domain.BO.ServerInstanceStatus;
 
 namespace Brarovo.Card.Presentation.Controller
 {

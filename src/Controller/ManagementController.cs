@@ -296,7 +296,7 @@ namespace Brarovo.Card.Presentation.Controller
             Log.DebugFormat("Trying to add group of cards: {0}", config);
 
             var accessors = new List<Domain.BO.CardAccessor> {};
-            var activityStatus = config.Activate ? Domain.BO.ActivityStatus.Active : Domain.BO.ActivityStatus.Inactive;
+            var activityStatus = config.Activate ? Domain.BO.ActivityStatus.ACTIVE : Domain.BO.ActivityStatus.NOT_ACTIVE;
             var cardActivationDate = config.Activate ? null : config.ActivationDate;
             var creationDate = DateTime.Now;
 

@@ -7,6 +7,7 @@ using Brarovo.Card.Domain.BO;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Presentation.Assembler;
 using Brarovo.Card.Presentation.DTO;
+using Brarovo.Card.Presentation.Interface;
 using Brarovo.Card.Presentation.Otis;
 using Service = Brarovo.Card.Domain.BO.Service;
 
@@ -16,6 +17,9 @@ using ServiceResponse = Brarovo.Card.Presentation.DTO.ServiceResponse;
 using ServiceRequest = Brarovo.Card.Domain.BO.ServiceRequest;
 using Accessor = Brarovo.Card.Presentation.DTO.Accessor;
 using Organization = Brarovo.Card.Presentation.DTO.Organization;
+using ActivityStatus = Brarovo.Card.Domain.BO.ActivityStatus;
+using ServerInstanceStatus = Brarovo.Card.Domain.BO.ServerInstanceStatus;
+using Strategy = Brarovo.Card.Domain.BO.Strategy;
 
 using System.ServiceModel;
 
@@ -401,7 +405,7 @@ namespace Brarovo.Card.Presentation.Controller
 
 		private void ValidatePosServer()
 		{
-			if(EntitiesManager.ServerType == ServerType.POS && EntitiesManager.InstanceStatus == ServerInstanceStatus.BANNED)
+			if(EntitiesManager.ServerType == ServerType.POS && EntitiesManager.InstanceStatus == ServerInstanceStatus.Banned)
 			{
 				throw CreateBanException(EntitiesManager.InstanceName, EntitiesManager.BanReason);
 			}
@@ -426,8 +430,8 @@ namespace Brarovo.Card.Presentation.Controller
 		private ServiceResponse ProcessService(Guid id, string accessor, string organization, string operation, decimal value)
 		{
 			return ProcessService(id, accessor, organization, operation, value,
-			                      () => Repositories.Organization.GetUniqueByExternalId<Domain.BO.Organization>(organization),
-			                      () => Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessor));
+			                      () => Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessor),
+			                      () => Repositories.Organization.GetUniqueByExternalId<Domain.BO.Organization>(organization));
 		}
 
 		private ServiceResponse ProcessService(Guid id, string source, string destination, string operation, decimal value, 

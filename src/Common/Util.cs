@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brarovo.Card.Common
+{
+    public static class Util
+    {
+        private const char IdsSeparator = ',';
+
+        /// <summary>The format filled with the parameters when there are any, else the format itself.</summary>
+        public static string GetMessage(string format, params object[] p)
+        {
+            if (format == null || p == null || p.Length == 0)
+            {
+                return format;
+            }
+            return string.Format(format, p);
+        }
+
+        /// <summary>Prepends the symbol to the string until it is at least the given length.</summary>
+        public static string TryAddStartSymbols(string s, string symbol, int length)
+        {
+            string result = s ?? "";
+            if (string.IsNullOrEmpty(symbol))
+            {
+                return result;
+            }
+            while (result.Length < length)
+            {
+                result = symbol + result;
+            }
+            return result;
+        }
+
+        /// <summary>The ids as comma-separated text (see <see cref="StringToIds"/>).</summary>
+        public static string IdsToString(ICollection<Guid> ids)
+        {
+            if (ids == null)
+            {
+                return "";
+            }
+            return string.Join(IdsSeparator.ToString(), ids.Select(id => id.ToString()));
+        }
+
+        /// <summary>The ids of a text made by <see cref="IdsToString"/>; empty for null or empty text.</summary>
+        public static IList<Guid> StringToIds(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+            {
+                return new List<Guid>();
+            }
+            return s.Split(new[] { IdsSeparator }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(part => part.Trim())
+                .Where(part => part.Length > 0)
+                .Select(Guid.Parse)
+                .ToList();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Brarovo.Card.Domain.BO
+{
+    public enum ExternalServiceRequestStatus
+    {
+        Queued,
+        Processed,
+        Failed
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brarovo.Card.Domain.BO
+{
+    public enum IntervalType
+    {
+        Day,
+        Week,
+        Month,
+        Year
+    }
+}

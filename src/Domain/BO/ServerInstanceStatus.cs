@@ -1,0 +1,8 @@
+namespace Brarovo.Card.Domain.BO
+{
+    public enum ServerInstanceStatus
+    {
+        Enabled,
+        Banned
+    }
+}

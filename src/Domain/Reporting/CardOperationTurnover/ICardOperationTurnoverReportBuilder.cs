@@ -1,0 +1,6 @@
+namespace Brarovo.Card.Domain.Reporting.CardOperationTurnover
+{
+    public interface ICardOperationTurnoverReportBuilder : IReportBuilder<CardOperationTurnoverReport>
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace Brarovo.Card.Domain.Reporting.CardUsage
+{
+    public class CardUsageReport
+    {
+        public CardUsageReport()
+        {
+            Items = new List<CardUsageItem>();
+        }
+
+        public DateTime DateFrom { get; set; }
+
+        public DateTime DateTo { get; set; }
+
+        public List<Guid> AccessorGroups { get; set; }
+
+        public bool IncludeDeletedCards { get; set; }
+
+        public List<CardUsageItem> Items { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Brarovo.Card.Domain.Reporting.CardUsage
+{
+    public interface ICardUsageReportBuilder : IReportBuilder<CardUsageReport>
+    {
+    }
+}

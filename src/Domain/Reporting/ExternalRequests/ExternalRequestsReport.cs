@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Brarovo.Card.Domain.BO;
+
+namespace Brarovo.Card.Domain.Reporting.ExternalRequests
+{
+    public class ExternalRequestsReport
+    {
+        public ExternalRequestsReport()
+        {
+            Items = new List<ExternalServiceRequest>();
+        }
+
+        public DateTime DateFrom { get; set; }
+
+        public DateTime DateTo { get; set; }
+
+        public List<ExternalServiceRequest> Items { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Linq;
+using Brarovo.Card.Domain.BO;
+
+namespace Brarovo.Card.Domain.Reporting.ExternalRequests
+{
+    /// <summary>Failed external requests in the span, ordered by date.</summary>
+    public class ExternalRequestsReportBuilder : AbstractReportBuilder<ExternalRequestsReport>, IExternalRequestsReportBuilder
+    {
+        public ExternalRequestsReportBuilder(EntitiesManager entitiesManager)
+            : base(entitiesManager)
+        {
+        }
+
+        protected override void Fill(ExternalRequestsReport report)
+        {
+            var from = report.DateFrom;
+            var upper = report.DateTo.Date.AddDays(1);
+            report.Items = Query<ExternalServiceRequest>()
+                .Where(request => request.Status == ExternalServiceRequestStatus.Failed
+                    && request.Date >= from && request.Date <= upper)
+                .ToList()
+                .Where(request => IsInSpan(request.Date, report.DateFrom, report.DateTo))
+                .OrderBy(request => request.Date)
+                .ToList();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Brarovo.Card.Domain.Reporting.OperationsList
+{
+    public interface IOperationsListReportBuilder : IReportBuilder<OperationsListReport>
+    {
+    }
+}

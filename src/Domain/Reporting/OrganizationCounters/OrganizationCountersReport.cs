@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Brarovo.Card.Domain.Reporting.OrganizationCounters
+{
+    public class OrganizationCountersReport
+    {
+        public OrganizationCountersReport()
+        {
+            Items = new List<OrganizationCountersItem>();
+        }
+
+        public List<Guid> CounterTypes { get; set; }
+
+        public List<OrganizationCountersItem> Items { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Brarovo.Card.Domain.Reporting.SoldCards
+{
+    public interface ISoldCardsReportBuilder : IReportBuilder<SoldCardsReport>
+    {
+    }
+}

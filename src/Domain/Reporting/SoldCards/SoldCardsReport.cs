@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace Brarovo.Card.Domain.Reporting.SoldCards
+{
+    public class SoldCardsReport
+    {
+        public SoldCardsReport()
+        {
+            Items = new List<SoldCardsItem>();
+        }
+
+        public List<Guid> AccessorGroups { get; set; }
+
+        public DateTime DateFrom { get; set; }
+
+        public DateTime DateTo { get; set; }
+
+        public bool IncludeDeletedCards { get; set; }
+
+        public List<SoldCardsItem> Items { get; set; }
+    }
+}

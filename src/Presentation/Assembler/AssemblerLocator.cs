@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using Brarovo.Card.Presentation.Otis;
+
+namespace Brarovo.Card.Presentation.Assembler
+{
+    /// <summary>Gives the assembler of a DTO/domain pair (or of lists of such a pair); null for any other pair.</summary>
+    public class AssemblerLocator
+    {
+        public IAssembler<TTarget, TSource> GetAssembler<TTarget, TSource>()
+        {
+            return ObjectMapper.IsMappable(typeof(TTarget), typeof(TSource))
+                ? new ReflectiveAssembler<TTarget, TSource>()
+                : null;
+        }
+
+        private sealed class ReflectiveAssembler<TTarget, TSource> : IAssembler<TTarget, TSource>
+        {
+            public TTarget AssembleFrom(TSource source)
+            {
+                return OtisHelper.AssembleFrom<TTarget, TSource>(source);
+            }
+
+            public List<TTarget> AssembleFrom(IEnumerable<TSource> sources)
+            {
+                return OtisHelper.AssembleFrom<TTarget, TSource>(sources);
+            }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Brarovo.Card.Presentation.DTO
+{
+    [DataContract]
+    public class CardTurnoverReport
+    {
+        [DataMember]
+        public DateTime From { get; set; }
+
+        [DataMember]
+        public DateTime To { get; set; }
+
+        [DataMember]
+        public List<Guid> ServicesFilter { get; set; }
+
+        [DataMember]
+        public List<Guid> CardTypesFilter { get; set; }
+
+        [DataMember]
+        public List<Guid> OrganizationsFilter { get; set; }
+
+        [DataMember]
+        public bool ShowOnlyUsedCards { get; set; }
+
+        [DataMember]
+        public bool GroupByCards { get; set; }
+
+        [DataMember]
+        public bool GroupByOrganizations { get; set; }
+
+        [DataMember]
+        public bool IncludeDeletedCards { get; set; }
+
+        [DataMember]
+        public List<CardTurnoverItem> Items { get; set; }
+    }
+
+    [DataContract]
+    public class CardTurnoverItem
+    {
+        [DataMember]
+        public string ServiceName { get; set; }
+
+        [DataMember]
+        public string CardNumber { get; set; }
+
+        [DataMember]
+        public string OrganizationName { get; set; }
+
+        [DataMember]
+        public int Count { get; set; }
+
+        [DataMember]
+        public decimal Sum { get; set; }
+    }
+}

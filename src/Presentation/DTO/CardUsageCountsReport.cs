@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Brarovo.Card.Presentation.DTO
+{
+    [DataContract]
+    public class CardUsageCountsReport
+    {
+        [DataMember]
+        public List<Guid> AccessorGroups { get; set; }
+
+        [DataMember]
+        public List<Guid> Services { get; set; }
+
+        [DataMember]
+        public DateTime DateFrom { get; set; }
+
+        [DataMember]
+        public DateTime DateTo { get; set; }
+
+        [DataMember]
+        public bool IncludeDeletedCards { get; set; }
+
+        [DataMember]
+        public List<CardUsageCountsItem> Items { get; set; }
+    }
+
+    [DataContract]
+    public class CardUsageCountsItem
+    {
+        [DataMember]
+        public string CardNumber { get; set; }
+
+        [DataMember]
+        public string ExternalId { get; set; }
+
+        [DataMember]
+        public string ServiceName { get; set; }
+
+        [DataMember]
+        public int Count { get; set; }
+    }
+}

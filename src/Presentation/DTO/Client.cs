@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Brarovo.Card.Presentation.DTO
+{
+    [DataContract]
+    public class Client : Entity
+    {
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string Code { get; set; }
+
+        [DataMember]
+        public string EMail { get; set; }
+
+        [DataMember]
+        public List<IntervalType> NotificationPeriods { get; set; }
+
+        [DataMember]
+        public Guid? OrganizationId { get; set; }
+
+        public override IList<string> ValidateBeforeSave()
+        {
+            var errors = base.ValidateBeforeSave();
+            if (string.IsNullOrWhiteSpace(Name))
+            {
+                errors.Add("Name is empty");
+            }
+            return errors;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Brarovo.Card.Presentation.DTO
+{
+    [DataContract]
+    public enum ExpensesPerPeriodReportType
+    {
+        [EnumMember]
+        GroupedByDay,
+
+        [EnumMember]
+        GroupedByMonth,
+
+        [EnumMember]
+        Common
+    }
+}

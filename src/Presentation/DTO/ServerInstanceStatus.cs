@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace Brarovo.Card.Presentation.DTO
+{
+    [DataContract]
+    public enum ServerInstanceStatus
+    {
+        [EnumMember]
+        Enabled,
+
+        [EnumMember]
+        Banned
+    }
+}

@@ -1,0 +1,8 @@
+namespace Brarovo.Card.Presentation.Otis.Assembler
+{
+    public enum AssemblyType
+    {
+        FullAssembly,
+        LightAssembly
+    }
+}

@@ -1,0 +1,16 @@
+/* Stand-in for the Quartz 1.x scheduler API (not served): only the members this server calls. */
+namespace Quartz
+{
+    public interface IScheduler
+    {
+        void AddJob(JobDetail jobDetail, bool replace);
+
+        void Start();
+
+        void Shutdown();
+
+        void TriggerJobWithVolatileTrigger(string jobName, string groupName);
+
+        void TriggerJobWithVolatileTrigger(string jobName, string groupName, JobDataMap data);
+    }
+}

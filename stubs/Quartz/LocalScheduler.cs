@@ -1,0 +1,74 @@
+/*
+ * Stand-in for a Quartz 1.x scheduler (not served). It keeps the stored jobs and runs a triggered
+ * one once, now, on a background thread, with the job's data map and the trigger's laid over it.
+ * There are no cron or repeating triggers: nothing here calls them.
+ */
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Quartz
+{
+    public class LocalScheduler : IScheduler
+    {
+        private readonly ConcurrentDictionary<string, JobDetail> jobs = new ConcurrentDictionary<string, JobDetail>();
+        private volatile bool started;
+
+        public void AddJob(JobDetail jobDetail, bool replace)
+        {
+            string key = Key(jobDetail.Name, jobDetail.Group);
+            if (!replace && jobs.ContainsKey(key))
+            {
+                throw new InvalidOperationException("Job " + key + " already exists");
+            }
+            jobs[key] = jobDetail;
+        }
+
+        public void Start()
+        {
+            started = true;
+        }
+
+        public void Shutdown()
+        {
+            started = false;
+        }
+
+        public void TriggerJobWithVolatileTrigger(string jobName, string groupName)
+        {
+            TriggerJobWithVolatileTrigger(jobName, groupName, null);
+        }
+
+        public void TriggerJobWithVolatileTrigger(string jobName, string groupName, JobDataMap data)
+        {
+            JobDetail jobDetail;
+            if (!jobs.TryGetValue(Key(jobName, groupName), out jobDetail))
+            {
+                throw new InvalidOperationException("Job " + Key(jobName, groupName) + " is not stored");
+            }
+            if (!started)
+            {
+                return;
+            }
+            var merged = new JobDataMap();
+            foreach (var pair in jobDetail.JobDataMap)
+            {
+                merged[pair.Key] = pair.Value;
+            }
+            if (data != null)
+            {
+                foreach (var pair in data)
+                {
+                    merged[pair.Key] = pair.Value;
+                }
+            }
+            var job = (IJob)Activator.CreateInstance(jobDetail.JobType);
+            ThreadPool.QueueUserWorkItem(state => job.Execute(new JobExecutionContext(jobDetail, merged)));
+        }
+
+        private static string Key(string name, string group)
+        {
+            return group + "." + name;
+        }
+    }
+}

@@ -15,7 +15,7 @@ namespace Brarovo.Card.Tests
     /// </summary>
     public class ServerFixture : IDisposable
     {
-        private static int port = 18731;
+        private static int port = new Random().Next(20000, 40000);
 
         public ServerFixture()
             : this(ServerType.MAIN)

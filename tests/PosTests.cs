@@ -54,7 +54,7 @@ namespace Brarovo.Card.Tests
             Assert.Throws<ArgumentException>(() => data.Service.Execute(Guid.NewGuid(), "", data.Organization.ExternalId, data.Purchase.ExternalId, 1));
 
             Assert.Equal(10, data.Balance(card.ExternalId));
-            Assert.Empty(data.Service.GetLastOperationsByAccessor(card.ExternalId, false, 10).Where(r => r.ServiceId == data.Purchase.Id));
+            Assert.DoesNotContain(data.Service.GetLastOperationsByAccessor(card.ExternalId, false, 10), r => r.ServiceId == data.Purchase.Id);
         }
     
         [Fact]

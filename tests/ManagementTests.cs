@@ -33,7 +33,7 @@ namespace Brarovo.Card.Tests
             purchase.ExternalMapping = new List<string> { "SALE" + data.Code };
             purchase.AccessorGroupIds = new List<Guid> { data.Group.Id };
             purchase.OrganizationIds = new List<Guid> { data.Organization.Id };
-            purchase.Strategies[0].Coefficient = -2;
+            purchase.Strategies[0].Coefficient = 2;
             service.UpdateService(purchase);
 
             Assert.Equal("Renamed " + data.Code, service.GetAccountTypes().Single(t => t.Id == accountType.Id).Name);
@@ -42,7 +42,7 @@ namespace Brarovo.Card.Tests
             Assert.Equal(new[] { "SALE" + data.Code }, stored.ExternalMapping);
             Assert.Equal(new[] { data.Group.Id }, stored.AccessorGroupIds);
             Assert.Equal(new[] { data.Organization.Id }, stored.OrganizationIds);
-            Assert.Equal(-2, stored.Strategies.Single().Coefficient);
+            Assert.Equal(2, stored.Strategies.Single().Coefficient);
 
             service.RemoveOrganization(data.Organization.Id);
             Assert.DoesNotContain(service.GetAllOrganizationsLight(), o => o.Id == data.Organization.Id);

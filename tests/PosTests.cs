@@ -61,18 +61,18 @@ namespace Brarovo.Card.Tests
         public void AdditionalServicesRunAsChainedRequestsAndAbortWithTheirParent()
         {
             var card = data.AddCard(100);
-            var bonus = data.AddService("BONUS" + data.Code, 5, false);
-            var buy = data.AddService("BUYB" + data.Code, -1, true, bonus.Id);
+            var bonus = data.AddService("BONUS" + data.Code, -5, false);
+            var buy = data.AddService("BUYB" + data.Code, 1, true, bonus.Id);
             var id = Guid.NewGuid();
 
             data.Service.Execute(id, card.ExternalId, data.Organization.ExternalId, buy.ExternalId, 20);
             Assert.Equal(85, data.Balance(card.ExternalId));
-            var chained = data.Service.GetServiceOperationHistory().Single(r => r.ServiceId == bonus.Id && r.SourceId == card.Id);
+            var chained = data.Service.GetServiceOperationHistory().Single(r => r.ServiceId == bonus.Id && r.DestinationId == card.Id);
             Assert.NotNull(chained.ParentRequestId);
 
             Assert.True(data.Service.AbortLastOperation(card.ExternalId));
             Assert.Equal(100, data.Balance(card.ExternalId));
-            Assert.All(data.Service.GetServiceOperationHistory().Where(r => r.SourceId == card.Id && r.ClientRequestId == id),
+            Assert.All(data.Service.GetServiceOperationHistory().Where(r => r.DestinationId == card.Id && r.ClientRequestId == id),
                        r => Assert.Equal(ServiceRequestStatus.ABORTED, r.Status));
         }
 

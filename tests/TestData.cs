@@ -29,8 +29,8 @@ namespace Brarovo.Card.Tests
             Group = service.GetAccessorGroups().Single(g => g.Name == "Gold " + Code);
             service.AddOrganization(new Organization { Name = "Shop " + Code, ExternalId = "SHOP" + Code });
             Organization = service.GetOrganizations().Single(o => o.ExternalId == "SHOP" + Code);
-            TopUp = AddService("TOPUP" + Code, 1, true);
-            Purchase = AddService("BUY" + Code, -1, true);
+            TopUp = AddService("TOPUP" + Code, -1, true);
+            Purchase = AddService("BUY" + Code, 1, true);
         }
 
         private int cards;
@@ -49,6 +49,7 @@ namespace Brarovo.Card.Tests
 
         public Service Purchase { get; private set; }
 
+        /// <summary>A service whose strategy moves coefficient (x value when financial) from the card to the organization.</summary>
         public Service AddService(string externalId, decimal coefficient, bool financial, params Guid[] additional)
         {
             Service.AddService(new Service

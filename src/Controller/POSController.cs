@@ -430,8 +430,8 @@ namespace Brarovo.Card.Presentation.Controller
 		private ServiceResponse ProcessService(Guid id, string accessor, string organization, string operation, decimal value)
 		{
 			return ProcessService(id, accessor, organization, operation, value,
-			                      () => Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessor),
-			                      () => Repositories.Organization.GetUniqueByExternalId<Domain.BO.Organization>(organization));
+			                      () => Repositories.Organization.GetUniqueByExternalId<Domain.BO.Organization>(organization),
+			                      () => Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessor));
 		}
 
 		private ServiceResponse ProcessService(Guid id, string source, string destination, string operation, decimal value, 

@@ -4,6 +4,9 @@ using NHibernate.Cfg;
 using NHibernate.Dialect;
 using NHibernate.Driver;
 using NHibernate.Tool.hbm2ddl;
+using NHibernate.Transaction;
+using Npgsql;
+using Environment = NHibernate.Cfg.Environment;
 
 namespace Brarovo.Card.Domain
 {
@@ -17,9 +20,12 @@ namespace Brarovo.Card.Domain
             {
                 db.Dialect<PostgreSQL83Dialect>();
                 db.Driver<NpgsqlDriver>();
-                db.ConnectionString = connectionString;
+                // Transactions are the session manager's own: an ambient System.Transactions one (which
+                // WCF may leave on a pool thread) is not joined.
+                db.ConnectionString = new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ToString();
                 db.KeywordsAutoImport = Hbm2DDLKeyWords.AutoQuote;
             });
+            configuration.SetProperty(Environment.TransactionStrategy, typeof(AdoNetTransactionFactory).AssemblyQualifiedName);
             configuration.AddMapping(MappingFactory.Create());
             new SchemaUpdate(configuration).Execute(false, true);
             ISessionFactory factory = configuration.BuildSessionFactory();

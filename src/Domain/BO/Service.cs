@@ -112,6 +112,10 @@ namespace Brarovo.Card.Domain.BO
             {
                 changed.Add(source);
             }
+            if (destination != null && !ReferenceEquals(destination, source) && CountUse(request, destination, now))
+            {
+                changed.Add(destination);
+            }
 
             if (IsSystem)
             {
@@ -132,7 +136,7 @@ namespace Brarovo.Card.Domain.BO
                     RequestId = request.Id,
                     Date = request.Date,
                     Value = value,
-                    Accounts = source.Accounts.Where(account => account != null && !account.IsDeleted).ToList()
+                    Accounts = (accessors.FirstOrDefault() ?? source).Accounts.Where(account => account != null && !account.IsDeleted).ToList()
                 };
         }
 

@@ -481,7 +481,7 @@ namespace Brarovo.Card.Presentation.Controller
                     long size = ImportDataPartSize;
                     size = size <= 0 ? long.MaxValue : size;
                     long partSize = permanentEntities.Count < size ? permanentEntities.Count : size;
-                    long partIndex = partSize / size;
+                    long partIndex = part.Part;
                     foreach (var permanentEntitieId in partableEntities.Keys)
                     {
                         var currentIndex = partSize / size;

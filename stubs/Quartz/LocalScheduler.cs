@@ -48,7 +48,7 @@ namespace Quartz
             }
             if (!started)
             {
-                return;
+                throw new InvalidOperationException("The scheduler is not started");
             }
             var merged = new JobDataMap();
             foreach (var pair in jobDetail.JobDataMap)

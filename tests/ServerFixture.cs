@@ -27,7 +27,7 @@ namespace Brarovo.Card.Tests
             string admin = Environment.GetEnvironmentVariable("CARD_TEST_DB")
                            ?? "Host=127.0.0.1;Port=55432;Database=card;Username=card;Password=card";
             string database = "card_test_" + Guid.NewGuid().ToString("N");
-            using (var connection = new NpgsqlConnection(admin))
+            using (var connection = new NpgsqlConnection(admin + ";Enlist=false"))
             {
                 connection.Open();
                 using (var command = new NpgsqlCommand("create database " + database, connection))

@@ -44,6 +44,10 @@ namespace Brarovo.Card.Domain.DAL
 
         public IList<ServiceRequest> GetByPeriod(DateTime from, DateTime to)
         {
+            if (to.TimeOfDay == TimeSpan.Zero)
+            {
+                to = to.AddDays(1).AddTicks(-1);
+            }
             return Query(requests => requests.Where(r => r.Date >= from && r.Date <= to).OrderBy(r => r.Date).ToList());
         }
     }

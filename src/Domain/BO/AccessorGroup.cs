@@ -26,7 +26,7 @@ namespace Brarovo.Card.Domain.BO
         {
             var other = (AccessorGroup)source;
             Name = other.Name;
-            PartsMerger.Merge(this, Templates, other.Templates, null, null);
+            PartsMerger.Merge(Templates, other.Templates, null, null);
         }
 
         public override string ToString()

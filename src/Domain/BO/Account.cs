@@ -48,7 +48,7 @@ namespace Brarovo.Card.Domain.BO
             var other = (Account)source;
             Type = other.Type;
             Value = other.Value;
-            PartsMerger.Merge(this, Counters, other.Counters, counter => counter.Owner = this, counter => counter.Owner = null);
+            PartsMerger.Merge(Counters, other.Counters, counter => counter.Owner = this, counter => counter.Owner = null);
         }
 
         /// <summary>Makes a new account (and its counters) a part of the owner.</summary>

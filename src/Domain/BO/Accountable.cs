@@ -31,8 +31,8 @@ namespace Brarovo.Card.Domain.BO
         {
             var other = (Accountable)source;
             ExternalId = other.ExternalId;
-            PartsMerger.Merge(this, Accounts, other.Accounts, account => account.AttachTo(this), account => account.Owner = null);
-            PartsMerger.Merge(this, Counters, other.Counters, counter => counter.Owner = this, counter => counter.Owner = null);
+            PartsMerger.Merge(Accounts, other.Accounts, account => account.AttachTo(this), account => account.Owner = null);
+            PartsMerger.Merge(Counters, other.Counters, counter => counter.Owner = this, counter => counter.Owner = null);
             foreach (var counter in Accounts.SelectMany(account => account.Counters))
             {
                 counter.SaveOrUpdate();

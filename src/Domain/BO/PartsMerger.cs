@@ -13,10 +13,9 @@ namespace Brarovo.Card.Domain.BO
         /// <summary>
         /// Updates the parts of the target that the source has, adds the new ones (attach sets their
         /// owner, a new Guid replaces an empty Id) and drops the ones the source no longer has (detach
-        /// clears their owner, then they are marked deleted). The owner is saved before its new parts,
-        /// and every new or changed part is saved.
+        /// clears their owner, then they are marked deleted). Saving the owner saves its parts (cascade).
         /// </summary>
-        public static void Merge<T>(BaseEntity owner, IList<T> target, IEnumerable<T> source, Action<T> attach, Action<T> detach)
+        public static void Merge<T>(IList<T> target, IEnumerable<T> source, Action<T> attach, Action<T> detach)
             where T : BaseEntity
         {
             if (ReferenceEquals(target, source))
@@ -41,44 +40,21 @@ namespace Brarovo.Card.Domain.BO
                 part.MarkDeleted(true);
             }
 
-            var added = new List<T>();
-            var changed = new List<T>();
             foreach (var part in sourceParts)
             {
                 var existing = target.FirstOrDefault(p => p.Id == part.Id);
                 if (existing == null)
                 {
                     target.Add(part);
-                    added.Add(part);
-                }
-                else
-                {
-                    if (!ReferenceEquals(existing, part))
+                    if (attach != null)
                     {
-                        existing.Update(part);
+                        attach(part);
                     }
-                    changed.Add(existing);
                 }
-            }
-
-            foreach (var part in added)
-            {
-                if (attach != null)
+                else if (!ReferenceEquals(existing, part))
                 {
-                    attach(part);
+                    existing.Update(part);
                 }
-            }
-            if (added.Count > 0)
-            {
-                owner.SaveOrUpdate();
-            }
-            foreach (var part in added)
-            {
-                part.SaveOrUpdate();
-            }
-            foreach (var part in changed)
-            {
-                part.SaveOrUpdate();
             }
         }
 

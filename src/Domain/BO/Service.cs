@@ -230,7 +230,7 @@ namespace Brarovo.Card.Domain.BO
             PartsMerger.Replace(AdditionalServices, other.AdditionalServices);
             PartsMerger.Replace(AccessorGroups, other.AccessorGroups);
             PartsMerger.Replace(Organizations, other.Organizations);
-            PartsMerger.Merge(this, Strategies, other.Strategies, null, null);
+            PartsMerger.Merge(Strategies, other.Strategies, null, null);
         }
 
         public override string ToString()

@@ -51,6 +51,9 @@ namespace Brarovo.Card.Tests
             Assert.Empty(changed.Cards);
             Assert.True(changed.Revision > all.Revision);
             Assert.Equal(all.Revision, data.Service.GetAllRegisteredServers().Single(s => s.Id == pos.InstanceId).ImportedRevision);
+            data.Service.UnmarkDeleted(data.Organization.Id);
+            data.Service.Execute(Guid.NewGuid(), card.ExternalId, data.Organization.ExternalId, data.TopUp.ExternalId, 9);
+            Assert.Equal(9, data.Service.GetNomenclature(changed.Revision, pos).Cards.Single(c => c.Id == card.Id).Accounts.Single().Value);
         }
 
         [Fact]

@@ -159,6 +159,7 @@ namespace Brarovo.Card.Domain.BO
                 ISession session = SessionManager.CurrentSession;
                 if (session.Contains(entity))
                 {
+                    SessionManager.MarkSaved(entity);
                     return;
                 }
                 try

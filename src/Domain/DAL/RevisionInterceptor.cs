@@ -29,6 +29,15 @@ namespace Brarovo.Card.Domain.DAL
             return Stamp(entity, currentState, propertyNames);
         }
 
+        /// <summary>An entity saved again while tracked counts as changed, so that it carries the revision.</summary>
+        public override int[] FindDirty(object entity, object id, object[] currentState, object[] previousState,
+                                        string[] propertyNames, IType[] types)
+        {
+            return entity is IRevisionEntity && scope.Saved.Contains(entity)
+                ? new[] { Array.IndexOf(propertyNames, "Revision") }
+                : null;
+        }
+
         private bool Stamp(object entity, object[] state, string[] propertyNames)
         {
             var revisioned = entity as IRevisionEntity;

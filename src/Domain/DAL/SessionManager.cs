@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Brarovo.Card.Domain.BO.DB;
 using NHibernate;
 
@@ -26,6 +27,12 @@ namespace Brarovo.Card.Domain.DAL
         public static ISession CurrentSession
         {
             get { return current == null ? null : current.Session; }
+        }
+
+        /// <summary>Has an entity that the open session tracks written at the flush even if unchanged.</summary>
+        public static void MarkSaved(object entity)
+        {
+            current.Saved.Add(entity);
         }
 
         public void RunTransacted(Action action)
@@ -90,6 +97,9 @@ namespace Brarovo.Card.Domain.DAL
             public ISession Session;
 
             public long? Revision;
+
+            /// <summary>Entities saved again while tracked: they are written, and stamped, at the flush.</summary>
+            public readonly HashSet<object> Saved = new HashSet<object>();
         }
     }
 }

@@ -8,6 +8,12 @@ namespace Brarovo.Card.Common
     {
         private const char IdsSeparator = ',';
 
+        /// <summary>The inclusive end of a span: a date without time of day takes in the whole of that day.</summary>
+        public static DateTime EndOfSpan(DateTime to)
+        {
+            return to.TimeOfDay == TimeSpan.Zero ? to.AddDays(1).AddTicks(-1) : to;
+        }
+
         /// <summary>The format filled with the parameters when there are any, else the format itself.</summary>
         public static string GetMessage(string format, params object[] p)
         {

@@ -17,7 +17,7 @@ namespace Brarovo.Card.Domain.DAL
 
         IList<ServiceRequest> GetChildRequests(ServiceRequest request);
 
-        /// <summary>Requests dated within the span, both ends included.</summary>
+        /// <summary>Requests dated within the span, both ends included (see Util.EndOfSpan), oldest first.</summary>
         IList<ServiceRequest> GetByPeriod(DateTime from, DateTime to);
     }
 }

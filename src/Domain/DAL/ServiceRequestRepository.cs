@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brarovo.Card.Common;
 using Brarovo.Card.Domain.BO;
 
 namespace Brarovo.Card.Domain.DAL
@@ -44,11 +45,8 @@ namespace Brarovo.Card.Domain.DAL
 
         public IList<ServiceRequest> GetByPeriod(DateTime from, DateTime to)
         {
-            if (to.TimeOfDay == TimeSpan.Zero)
-            {
-                to = to.AddDays(1).AddTicks(-1);
-            }
-            return Query(requests => requests.Where(r => r.Date >= from && r.Date <= to).OrderBy(r => r.Date).ToList());
+            DateTime end = Util.EndOfSpan(to);
+            return Query(requests => requests.Where(r => r.Date >= from && r.Date <= end).OrderBy(r => r.Date).ThenBy(r => r.OrderIndex).ToList());
         }
     }
 }

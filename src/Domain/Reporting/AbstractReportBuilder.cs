@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brarovo.Card.Common;
 using Brarovo.Card.Domain.BO;
+using Brarovo.Card.Domain.DAL;
 
 namespace Brarovo.Card.Domain.Reporting
 {
@@ -38,14 +40,7 @@ namespace Brarovo.Card.Domain.Reporting
         /// <summary>Requests dated in the span (inclusive), aborted ones too, ordered by date.</summary>
         protected List<ServiceRequest> GetRequests(DateTime from, DateTime to)
         {
-            DateTime upper = to.Date.AddDays(1);
-            return Query<ServiceRequest>()
-                .Where(request => request.Date >= from && request.Date <= upper)
-                .ToList()
-                .Where(request => IsInSpan(request.Date, from, to))
-                .OrderBy(request => request.Date)
-                .ThenBy(request => request.OrderIndex)
-                .ToList();
+            return ((IServiceRequestRepository)entitiesManager.GetRepository<ServiceRequest>()).GetByPeriod(from, to).ToList();
         }
 
         /// <summary>Not aborted requests dated in the span.</summary>
@@ -67,7 +62,7 @@ namespace Brarovo.Card.Domain.Reporting
         /// <summary>Inclusive; a "to" without time of day takes in the whole of that day.</summary>
         protected static bool IsInSpan(DateTime date, DateTime from, DateTime to)
         {
-            return date >= from && (to.TimeOfDay == TimeSpan.Zero ? date < to.AddDays(1) : date <= to);
+            return date >= from && date <= Util.EndOfSpan(to);
         }
 
         /// <summary>A null or empty filter lets everything through.</summary>

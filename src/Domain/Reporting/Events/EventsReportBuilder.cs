@@ -1,4 +1,5 @@
 using System.Linq;
+using Brarovo.Card.Common;
 using Brarovo.Card.Domain.BO;
 using Brarovo.Card.Domain.BO.Events;
 
@@ -15,11 +16,10 @@ namespace Brarovo.Card.Domain.Reporting.Events
         protected override void Fill(EventsReport report)
         {
             var from = report.DateFrom;
-            var upper = report.DateTo.Date.AddDays(1);
+            var end = Util.EndOfSpan(report.DateTo);
             var events = Query<Event>()
-                .Where(e => e.Date >= from && e.Date <= upper)
+                .Where(e => e.Date >= from && e.Date <= end)
                 .ToList()
-                .Where(e => IsInSpan(e.Date, report.DateFrom, report.DateTo))
                 .Where(e => report.EventCodes == null || report.EventCodes.Count == 0 || report.EventCodes.Contains(e.TypeCode))
                 .OrderBy(e => e.Date)
                 .ToList();

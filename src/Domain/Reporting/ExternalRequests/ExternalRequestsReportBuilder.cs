@@ -1,4 +1,5 @@
 using System.Linq;
+using Brarovo.Card.Common;
 using Brarovo.Card.Domain.BO;
 
 namespace Brarovo.Card.Domain.Reporting.ExternalRequests
@@ -14,12 +15,9 @@ namespace Brarovo.Card.Domain.Reporting.ExternalRequests
         protected override void Fill(ExternalRequestsReport report)
         {
             var from = report.DateFrom;
-            var upper = report.DateTo.Date.AddDays(1);
+            var end = Util.EndOfSpan(report.DateTo);
             report.Items = Query<ExternalServiceRequest>()
-                .Where(request => request.Status == ExternalServiceRequestStatus.Failed
-                    && request.Date >= from && request.Date <= upper)
-                .ToList()
-                .Where(request => IsInSpan(request.Date, report.DateFrom, report.DateTo))
+                .Where(request => request.Status == ExternalServiceRequestStatus.Failed && request.Date >= from && request.Date <= end)
                 .OrderBy(request => request.Date)
                 .ToList();
         }

@@ -123,10 +123,6 @@ namespace Brarovo.Card.Presentation.Otis
 
         private static Type ElementType(Type type)
         {
-            if (type.IsArray)
-            {
-                return type.GetElementType();
-            }
             Type enumerable = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>)
                 ? type
                 : type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
@@ -166,7 +162,7 @@ namespace Brarovo.Card.Presentation.Otis
             return MapObject(value, type);
         }
 
-        /// <summary>A new List of the element type (or an array / the concrete collection type) of converted items.</summary>
+        /// <summary>A new List of the element type of converted items.</summary>
         private static object BuildCollection(IEnumerable items, Type collectionType)
         {
             Type elementType = ElementType(collectionType);
@@ -182,37 +178,7 @@ namespace Brarovo.Card.Presentation.Otis
                     list.Add(null);
                 }
             }
-            if (collectionType.IsArray)
-            {
-                Array array = Array.CreateInstance(elementType, list.Count);
-                list.CopyTo(array, 0);
-                return array;
-            }
-            if (collectionType.IsAssignableFrom(list.GetType()))
-            {
-                return list;
-            }
-            object collection = Activator.CreateInstance(collectionType, true);
-            Fill(collection, list);
-            return collection;
-        }
-
-        /// <summary>Clears an existing (writable) collection and adds the items.</summary>
-        private static void Fill(object collection, IEnumerable items)
-        {
-            Type elementType = collection == null || items == null ? null : ElementType(collection.GetType());
-            Type collectionInterface = elementType == null ? null : typeof(ICollection<>).MakeGenericType(elementType);
-            if (collectionInterface == null || !collectionInterface.IsInstanceOfType(collection)
-                || (bool)collectionInterface.GetProperty("IsReadOnly").GetValue(collection))
-            {
-                return;
-            }
-            collectionInterface.GetMethod("Clear").Invoke(collection, null);
-            MethodInfo add = collectionInterface.GetMethod("Add");
-            foreach (object item in items)
-            {
-                add.Invoke(collection, new[] { item });
-            }
+            return list;
         }
 
         private static object MapObject(object source, Type declaredType)
@@ -291,7 +257,7 @@ namespace Brarovo.Card.Presentation.Otis
                 PropertyInfo declared = property.DeclaringType.GetProperty(property.Name,
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 MethodInfo setter = (declared ?? property).GetSetMethod(true);
-                if (setter == null && !(IsCollection(property.PropertyType) && property.GetGetMethod() != null))
+                if (setter == null)
                 {
                     continue;
                 }
@@ -301,17 +267,9 @@ namespace Brarovo.Card.Presentation.Otis
                     steps.Add(new KeyValuePair<string, Action<object, object>>(property.Name, (source, target) =>
                     {
                         object value = read(source);
-                        if (value == Skip)
-                        {
-                            return;
-                        }
-                        if (setter != null)
+                        if (value != Skip)
                         {
                             setter.Invoke(target, new[] { value });
-                        }
-                        else
-                        {
-                            Fill(property.GetValue(target), (IEnumerable)value);
                         }
                     }));
                 }
@@ -347,7 +305,7 @@ namespace Brarovo.Card.Presentation.Otis
             }
             bool isIds = IsCollection(type) && IsGuid(ElementType(type)) && name.Length > 3 && name.EndsWith("Ids", StringComparison.Ordinal);
             PropertyInfo references = isIds
-                ? Readable(sourceType, name.Substring(0, name.Length - 3) + "s") ?? Readable(sourceType, name.Substring(0, name.Length - 3) + "es")
+                ? Readable(sourceType, name.Substring(0, name.Length - 3) + "s")
                 : null;
             if (references != null && IsCollection(references.PropertyType) && IsEntity(ElementType(references.PropertyType)))
             {
@@ -367,7 +325,6 @@ namespace Brarovo.Card.Presentation.Otis
             Type elementType = IsCollection(type) ? ElementType(type) : null;
             PropertyInfo ids = IsEntity(elementType) && name.EndsWith("s", StringComparison.Ordinal)
                 ? Readable(sourceType, name.Substring(0, name.Length - 1) + "Ids")
-                    ?? (name.EndsWith("es", StringComparison.Ordinal) ? Readable(sourceType, name.Substring(0, name.Length - 2) + "Ids") : null)
                 : null;
             if (ids != null && IsCollection(ids.PropertyType) && IsGuid(ElementType(ids.PropertyType)))
             {

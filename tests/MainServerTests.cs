@@ -93,12 +93,60 @@ namespace Brarovo.Card.Tests
             data.Service.ForceOfflineProcessing(null);
             WaitFor(() => data.Balance(card.ExternalId) == 25);
 
-            var stored = fixture.Server.EntitiesManager.GetById<Domain.BO.ExternalServiceRequest>(broken.Id);
+            var stored = Stored(broken.Id);
             Assert.Equal(Domain.BO.ExternalServiceRequestStatus.Failed, stored.Status);
             Assert.False(string.IsNullOrEmpty(stored.ErrorText));
-            Assert.NotNull(fixture.Server.EntitiesManager.GetById<Domain.BO.ExternalServiceRequest>(topUp.Id).ServiceRequestId);
+            Assert.NotNull(Stored(topUp.Id).ServiceRequestId);
             Assert.Single(data.Service.GetServiceOperationHistory(), r => r.ClientRequestId == topUp.ClientRequestId);
             Assert.NotNull(data.Service.GetAllRegisteredServers().Single(s => s.Id == pos.InstanceId).WhenLastRequestsExported);
+        }
+
+        [Fact]
+        public void OverlappingOfflineRunsApplyEachUploadedRequestOnce()
+        {
+            var card = data.AddCard(0);
+            var topUps = new[] { 1, 2, 4, 8, 16 }.Select(value => Request(data.TopUp.Id, card.Id, value, ServiceRequestStatus.PROCESSED, null)).ToList();
+            data.Service.UploadServiceRequests(topUps, pos);
+
+            data.Service.ForceOfflineProcessing(new List<Guid>());
+            data.Service.ForceOfflineProcessing(new List<Guid>());
+            WaitFor(() => topUps.All(r => Stored(r.Id).Status != Domain.BO.ExternalServiceRequestStatus.Queued));
+            Thread.Sleep(1000); // a second run overlapping the first would still be applying them
+
+            Assert.Equal(31, data.Balance(card.ExternalId));
+            Assert.Equal(5, data.Service.GetServiceOperationHistory().Count(r => topUps.Any(t => t.ClientRequestId == r.ClientRequestId)));
+        }
+
+        [Fact]
+        public void ARefusalWithALongTextIsStoredAsFailedWithItsText()
+        {
+            var accountType = data.Service.GetAccountTypes().Single(t => t.Id == data.AccountType.Id);
+            accountType.Name = new string('Б', 242);
+            data.Service.UpdateAccountType(accountType);
+            var card = data.AddCard(0);
+            var purchase = Request(data.Purchase.Id, card.Id, 10, ServiceRequestStatus.PROCESSED, null);
+
+            data.Service.UploadServiceRequests(new List<ExternalServiceRequest> { purchase }, pos);
+            data.Service.ForceOfflineProcessing(new List<Guid> { purchase.Id });
+            WaitFor(() => Stored(purchase.Id).Status != Domain.BO.ExternalServiceRequestStatus.Queued);
+
+            var report = data.Service.GetExternalRequestsReport(new ExternalRequestsReport { DateFrom = DateTime.Today, DateTo = DateTime.Today });
+            Assert.Contains(accountType.Name, report.Items.Single(r => r.Id == purchase.Id).ErrorText);
+        }
+
+        [Fact]
+        public void AnUnknownCardIdIsRefusedAtTheTillAndOffline()
+        {
+            var unknown = new Processable { Id = Guid.NewGuid() };
+            var lost = Request(data.TopUp.Id, unknown.Id, 1, ServiceRequestStatus.PROCESSED, null);
+
+            Assert.ThrowsAny<FaultException>(() => data.Service.Execute(Guid.NewGuid(), data.Organization, unknown, data.TopUp.ExternalId, 1));
+            data.Service.UploadServiceRequests(new List<ExternalServiceRequest> { lost }, pos);
+            data.Service.ForceOfflineProcessing(new List<Guid> { lost.Id });
+            WaitFor(() => Stored(lost.Id).Status != Domain.BO.ExternalServiceRequestStatus.Queued);
+
+            Assert.Equal(Domain.BO.ExternalServiceRequestStatus.Failed, Stored(lost.Id).Status);
+            Assert.DoesNotContain(data.Service.GetServiceOperationHistory(), r => r.ServiceId == data.TopUp.Id && r.DestinationId == null);
         }
 
         [Fact]
@@ -137,6 +185,11 @@ namespace Brarovo.Card.Tests
                        ClientRequestId = Guid.NewGuid(), RequestId = Guid.NewGuid(), Date = DateTime.Now, ServiceRequestStatus = status,
                        ExternalServerId = pos.InstanceId, RelatedExternalRequest = related
                    };
+        }
+
+        private Domain.BO.ExternalServiceRequest Stored(Guid id)
+        {
+            return fixture.Server.EntitiesManager.GetById<Domain.BO.ExternalServiceRequest>(id);
         }
 
         private static void WaitFor(Func<bool> condition)

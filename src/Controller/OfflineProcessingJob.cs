@@ -19,6 +19,7 @@ namespace Brarovo.Card.Presentation.Controller
         public const string PosControllerKey = "POS_CONTROLLER";
 
         private static readonly ILog Log = LogManager.GetLogger(typeof(OfflineProcessingJob));
+        private static readonly object RunLock = new object();
 
         public void Execute(JobExecutionContext context)
         {
@@ -27,29 +28,38 @@ namespace Brarovo.Card.Presentation.Controller
             string ids = context.MergedJobDataMap.GetString(MainServerController.ExternalRequestsCode);
             ICollection<Guid> only = ids == null ? null : Util.StringToIds(ids);
 
-            IList<ExternalServiceRequest> queued = null;
-            entitiesManager.RunTransacted(() => queued = entitiesManager.Query<ExternalServiceRequest>()
-                .Where(r => r.Status == ExternalServiceRequestStatus.Queued)
-                .OrderBy(r => r.Date)
-                .ToList());
-            foreach (var request in queued.Where(r => only == null || only.Contains(r.Id)))
+            // Runs do not overlap: each would take the same queued requests.
+            lock (RunLock)
             {
-                try
+                IList<ExternalServiceRequest> queued = null;
+                entitiesManager.RunTransacted(() => queued = entitiesManager.Query<ExternalServiceRequest>()
+                    .Where(r => r.Status == ExternalServiceRequestStatus.Queued)
+                    .OrderBy(r => r.Date)
+                    .ToList());
+                foreach (var request in queued.Where(r => only == null || only.Contains(r.Id)))
                 {
-                    entitiesManager.RunTransactedScoped(() => Process(entitiesManager, posController, request));
-                }
-                catch (Exception e)
-                {
-                    Log.Warn("External request " + request.Id + " failed", e);
-                    request.Status = ExternalServiceRequestStatus.Failed;
-                    request.ErrorText = e.Message;
-                    entitiesManager.RunTransactedScoped(() => entitiesManager.SaveOrUpdate(request));
+                    try
+                    {
+                        entitiesManager.RunTransactedScoped(() => Process(entitiesManager, posController, request.Id));
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Warn("External request " + request.Id + " failed", e);
+                        request.Status = ExternalServiceRequestStatus.Failed;
+                        request.ErrorText = e.Message;
+                        entitiesManager.RunTransactedScoped(() => entitiesManager.SaveOrUpdate(request));
+                    }
                 }
             }
         }
 
-        private static void Process(EntitiesManager entitiesManager, POSController posController, ExternalServiceRequest request)
+        private static void Process(EntitiesManager entitiesManager, POSController posController, Guid id)
         {
+            var request = entitiesManager.GetById<ExternalServiceRequest>(id);
+            if (request.Status != ExternalServiceRequestStatus.Queued)
+            {
+                return;
+            }
             if (request.ServiceRequestStatus == ServiceRequestStatus.ABORTED)
             {
                 var related = entitiesManager.GetById<ExternalServiceRequest>(request.RelatedExternalRequest ?? Guid.Empty);

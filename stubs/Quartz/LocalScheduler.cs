@@ -1,16 +1,20 @@
 /*
  * Stand-in for a Quartz 1.x scheduler (not served). It keeps the stored jobs and runs a triggered
- * one once, now, on a background thread, with the job's data map and the trigger's laid over it.
+ * one once, now, on a background thread, with the job's data map and the trigger's laid over it;
+ * an exception the job throws is logged, as a scheduler does, and does not end the process.
  * There are no cron or repeating triggers: nothing here calls them.
  */
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using log4net;
 
 namespace Quartz
 {
     public class LocalScheduler : IScheduler
     {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(LocalScheduler));
+
         private readonly ConcurrentDictionary<string, JobDetail> jobs = new ConcurrentDictionary<string, JobDetail>();
         private volatile bool started;
 
@@ -63,7 +67,17 @@ namespace Quartz
                 }
             }
             var job = (IJob)Activator.CreateInstance(jobDetail.JobType);
-            ThreadPool.QueueUserWorkItem(state => job.Execute(new JobExecutionContext(jobDetail, merged)));
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                try
+                {
+                    job.Execute(new JobExecutionContext(jobDetail, merged));
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Job " + Key(jobName, groupName) + " threw an exception", e);
+                }
+            });
         }
 
         private static string Key(string name, string group)

@@ -69,6 +69,10 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new ArgumentNullException("source");
             }
+            if (destination == null)
+            {
+                throw new ArgumentNullException("destination");
+            }
             ServiceResponse response = null;
             EntitiesManager.Current.RunTransacted(() => response = Use(source, destination, value, clientRequestId));
             return response;
@@ -112,7 +116,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 changed.Add(source);
             }
-            if (destination != null && !ReferenceEquals(destination, source) && CountUse(request, destination, now))
+            if (!ReferenceEquals(destination, source) && CountUse(request, destination, now))
             {
                 changed.Add(destination);
             }

@@ -61,7 +61,7 @@ namespace Brarovo.Card.Domain.BO
                 return changed;
             }
             ChangeAccount(request, GetSourceAccount(source), amount, changed);
-            if (destination != null && !ReferenceEquals(destination, source))
+            if (!ReferenceEquals(destination, source))
             {
                 ChangeAccount(request, GetSourceAccount(destination), -amount, changed);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Brarovo.Card.Domain.BO.DB;
+using NHibernate;
 using NHibernate.Cfg.MappingSchema;
 using NHibernate.Mapping.ByCode;
 
@@ -65,6 +66,7 @@ namespace Brarovo.Card.Domain.BO.Mapping
             };
             mapper.BeforeMapManyToMany += (inspector, member, map) => map.Column("ElementId");
             mapper.BeforeMapElement += (inspector, member, map) => map.Column("Value");
+            mapper.Class<ExternalServiceRequest>(map => map.Property(request => request.ErrorText, property => property.Type(NHibernateUtil.StringClob)));
 
             var entities = typeof(MappingFactory).Assembly.GetTypes().Where(IsEntity);
             return mapper.CompileMappingFor(entities);

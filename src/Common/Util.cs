@@ -27,11 +27,7 @@ namespace Brarovo.Card.Common
         /// <summary>Prepends the symbol to the string until it is at least the given length.</summary>
         public static string TryAddStartSymbols(string s, string symbol, int length)
         {
-            string result = s ?? "";
-            if (string.IsNullOrEmpty(symbol))
-            {
-                return result;
-            }
+            string result = s;
             while (result.Length < length)
             {
                 result = symbol + result;
@@ -42,25 +38,13 @@ namespace Brarovo.Card.Common
         /// <summary>The ids as comma-separated text (see <see cref="StringToIds"/>).</summary>
         public static string IdsToString(ICollection<Guid> ids)
         {
-            if (ids == null)
-            {
-                return "";
-            }
             return string.Join(IdsSeparator.ToString(), ids.Select(id => id.ToString()));
         }
 
-        /// <summary>The ids of a text made by <see cref="IdsToString"/>; empty for null or empty text.</summary>
+        /// <summary>The ids of a text made by <see cref="IdsToString"/>.</summary>
         public static IList<Guid> StringToIds(string s)
         {
-            if (string.IsNullOrEmpty(s))
-            {
-                return new List<Guid>();
-            }
-            return s.Split(new[] { IdsSeparator }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(part => part.Trim())
-                .Where(part => part.Length > 0)
-                .Select(Guid.Parse)
-                .ToList();
+            return s.Split(IdsSeparator).Select(Guid.Parse).ToList();
         }
     }
 }

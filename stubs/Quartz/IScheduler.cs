@@ -3,11 +3,7 @@ namespace Quartz
 {
     public interface IScheduler
     {
-        void AddJob(JobDetail jobDetail, bool replace);
-
-        void Start();
-
-        void Shutdown();
+        void AddJob(JobDetail jobDetail);
 
         void TriggerJobWithVolatileTrigger(string jobName, string groupName);
 

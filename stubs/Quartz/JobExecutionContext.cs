@@ -3,13 +3,10 @@ namespace Quartz
 {
     public class JobExecutionContext
     {
-        public JobExecutionContext(JobDetail jobDetail, JobDataMap mergedJobDataMap)
+        public JobExecutionContext(JobDataMap mergedJobDataMap)
         {
-            JobDetail = jobDetail;
             MergedJobDataMap = mergedJobDataMap;
         }
-
-        public JobDetail JobDetail { get; private set; }
 
         /// <summary>The job's own data map with the trigger's data map laid over it.</summary>
         public JobDataMap MergedJobDataMap { get; private set; }

@@ -16,26 +16,10 @@ namespace Quartz
         private static readonly ILog Log = LogManager.GetLogger(typeof(LocalScheduler));
 
         private readonly ConcurrentDictionary<string, JobDetail> jobs = new ConcurrentDictionary<string, JobDetail>();
-        private volatile bool started;
 
-        public void AddJob(JobDetail jobDetail, bool replace)
+        public void AddJob(JobDetail jobDetail)
         {
-            string key = Key(jobDetail.Name, jobDetail.Group);
-            if (!replace && jobs.ContainsKey(key))
-            {
-                throw new InvalidOperationException("Job " + key + " already exists");
-            }
-            jobs[key] = jobDetail;
-        }
-
-        public void Start()
-        {
-            started = true;
-        }
-
-        public void Shutdown()
-        {
-            started = false;
+            jobs[Key(jobDetail.Name, jobDetail.Group)] = jobDetail;
         }
 
         public void TriggerJobWithVolatileTrigger(string jobName, string groupName)
@@ -49,10 +33,6 @@ namespace Quartz
             if (!jobs.TryGetValue(Key(jobName, groupName), out jobDetail))
             {
                 throw new InvalidOperationException("Job " + Key(jobName, groupName) + " is not stored");
-            }
-            if (!started)
-            {
-                throw new InvalidOperationException("The scheduler is not started");
             }
             var merged = new JobDataMap();
             foreach (var pair in jobDetail.JobDataMap)
@@ -71,7 +51,7 @@ namespace Quartz
             {
                 try
                 {
-                    job.Execute(new JobExecutionContext(jobDetail, merged));
+                    job.Execute(new JobExecutionContext(merged));
                 }
                 catch (Exception e)
                 {

@@ -57,10 +57,6 @@ namespace Brarovo.Card.Domain.BO
             Owner = owner;
             foreach (var counter in Counters)
             {
-                if (counter.Id == Guid.Empty)
-                {
-                    counter.Id = Guid.NewGuid();
-                }
                 counter.Owner = this;
             }
         }

@@ -14,7 +14,6 @@ namespace Brarovo.Card.Domain.BO
             ServicesFilter = new List<Guid>();
             CardTypesFilter = new List<Guid>();
             OrganizationsFilter = new List<Guid>();
-            Items = new List<CardTurnoverItem>();
         }
 
         public DateTime From { get; private set; }

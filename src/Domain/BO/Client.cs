@@ -27,10 +27,6 @@ namespace Brarovo.Card.Domain.BO
             Code = other.Code;
             EMail = other.EMail;
             Organization = other.Organization;
-            if (NotificationPeriods == null)
-            {
-                NotificationPeriods = new List<IntervalType>();
-            }
             PartsMerger.Replace(NotificationPeriods, other.NotificationPeriods);
         }
 

@@ -12,7 +12,7 @@ namespace Brarovo.Card.Domain.BO
     {
         /// <summary>
         /// Updates the parts of the target that the source has, adds the new ones (attach sets their
-        /// owner, a new Guid replaces an empty Id) and drops the ones the source no longer has (detach
+        /// owner) and drops the ones the source no longer has (detach
         /// clears their owner, then they are marked deleted). Saving the owner saves its parts (cascade).
         /// </summary>
         public static void Merge<T>(IList<T> target, IEnumerable<T> source, Action<T> attach, Action<T> detach)
@@ -22,12 +22,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 return;
             }
-            var given = source == null ? new List<T>() : source.Where(part => part != null).ToList();
-            foreach (var part in given.Where(part => part.Id == Guid.Empty))
-            {
-                part.Id = Guid.NewGuid();
-            }
-            var sourceParts = given.Distinct().ToList();
+            var sourceParts = source == null ? new List<T>() : source.Where(part => part != null).Distinct().ToList();
 
             var removed = target.Where(part => sourceParts.All(s => s.Id != part.Id)).ToList();
             foreach (var part in removed)

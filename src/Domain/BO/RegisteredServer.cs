@@ -38,21 +38,6 @@ namespace Brarovo.Card.Domain.BO
 
         public DateTime? WhenLastConnected { get; set; }
 
-        public override void Update(IUpdatable source)
-        {
-            var other = (RegisteredServer)source;
-            InstanceName = other.InstanceName;
-            Version = other.Version;
-            Status = other.Status;
-            BanReason = other.BanReason;
-            ImportedRevision = other.ImportedRevision;
-            RegistrationDate = other.RegistrationDate;
-            WhenLastEntitiesReplicated = other.WhenLastEntitiesReplicated;
-            WhenLastRequestsExported = other.WhenLastRequestsExported;
-            WhenLastEventsExported = other.WhenLastEventsExported;
-            WhenLastConnected = other.WhenLastConnected;
-        }
-
         public override string ToString()
         {
             return string.Format("Server {0} ({1})", InstanceName, Id);

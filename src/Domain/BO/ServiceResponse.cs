@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.BO
     /// <summary>The result of a use of a service: the request and the source's accounts after it (not persisted).</summary>
     public class ServiceResponse
     {
-        public ServiceResponse()
-        {
-            Accounts = new List<Account>();
-        }
-
         public Guid RequestId { get; set; }
 
         public DateTime Date { get; set; }

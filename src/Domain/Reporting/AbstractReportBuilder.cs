@@ -14,19 +14,11 @@ namespace Brarovo.Card.Domain.Reporting
 
         protected AbstractReportBuilder(EntitiesManager entitiesManager)
         {
-            if (entitiesManager == null)
-            {
-                throw new ArgumentNullException("entitiesManager");
-            }
             this.entitiesManager = entitiesManager;
         }
 
         public void FillReport(TReport report)
         {
-            if (report == null)
-            {
-                throw new ArgumentNullException("report");
-            }
             entitiesManager.RunTransacted(() => Fill(report));
         }
 

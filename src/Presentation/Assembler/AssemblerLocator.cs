@@ -3,14 +3,12 @@ using Brarovo.Card.Presentation.Otis;
 
 namespace Brarovo.Card.Presentation.Assembler
 {
-    /// <summary>Gives the assembler of a DTO/domain pair (or of lists of such a pair); null for any other pair.</summary>
+    /// <summary>Gives the assembler of a DTO/domain pair.</summary>
     public class AssemblerLocator
     {
         public IAssembler<TTarget, TSource> GetAssembler<TTarget, TSource>()
         {
-            return ObjectMapper.IsMappable(typeof(TTarget), typeof(TSource))
-                ? new ReflectiveAssembler<TTarget, TSource>()
-                : null;
+            return new ReflectiveAssembler<TTarget, TSource>();
         }
 
         private sealed class ReflectiveAssembler<TTarget, TSource> : IAssembler<TTarget, TSource>

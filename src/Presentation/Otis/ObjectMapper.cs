@@ -11,7 +11,7 @@ namespace Brarovo.Card.Presentation.Otis
 {
     /// <summary>
     /// The reflective engine behind all assemblers: copies properties by name between DTOs and domain objects;
-    /// an entity reference travels in a DTO as XxxId / XxxIds and is loaded on the way back (DESIGN.md §6).
+    /// an entity reference travels in a DTO as XxxId / XxxIds and is loaded on the way back.
     /// An instance is a batch scope: inside it each source object is mapped once per target type.
     /// </summary>
     internal sealed class ObjectMapper : IDisposable
@@ -74,18 +74,6 @@ namespace Brarovo.Card.Presentation.Otis
             }
         }
 
-        /// <summary>A DTO/domain pair, or collections whose element types are (recursively) such a pair.</summary>
-        internal static bool IsMappable(Type target, Type source)
-        {
-            return IsPair(target, source)
-                || (IsCollection(target) && IsCollection(source) && IsMappable(ElementType(target), ElementType(source)));
-        }
-
-        private static bool IsPair(Type a, Type b)
-        {
-            return SimpleName(a) == SimpleName(b) && ((IsDto(a) && IsDomain(b)) || (IsDto(b) && IsDomain(a)));
-        }
-
         private static bool IsDto(Type type)
         {
             return type.Namespace == DtoNamespace;
@@ -95,12 +83,6 @@ namespace Brarovo.Card.Presentation.Otis
         {
             return type.Namespace != null
                 && (type.Namespace == DomainNamespace || type.Namespace.StartsWith(DomainNamespace + ".", StringComparison.Ordinal));
-        }
-
-        private static string SimpleName(Type type)
-        {
-            int arity = type.Name.IndexOf('`');
-            return arity < 0 ? type.Name : type.Name.Substring(0, arity);
         }
 
         private static bool IsEntity(Type type)
@@ -113,19 +95,15 @@ namespace Brarovo.Card.Presentation.Otis
             return type == typeof(Guid) || type == typeof(Guid?);
         }
 
-        /// <summary>Any IEnumerable&lt;T&gt; except strings and dictionaries.</summary>
+        /// <summary>Any IEnumerable&lt;T&gt; except strings.</summary>
         private static bool IsCollection(Type type)
         {
-            Type element = ElementType(type);
-            return type != typeof(string) && element != null
-                && !(element.IsGenericType && element.GetGenericTypeDefinition() == typeof(KeyValuePair<,>));
+            return type != typeof(string) && ElementType(type) != null;
         }
 
         private static Type ElementType(Type type)
         {
-            Type enumerable = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>)
-                ? type
-                : type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            Type enumerable = type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
             return enumerable == null ? null : enumerable.GetGenericArguments()[0];
         }
 
@@ -191,10 +169,6 @@ namespace Brarovo.Card.Presentation.Otis
             {
                 return target;
             }
-            if (targetType.IsAbstract || targetType.IsInterface)
-            {
-                throw MappingError(sourceType, targetType, null, new InvalidOperationException("cannot create an abstract type"));
-            }
             target = Activator.CreateInstance(targetType, true);
             targets[targetType] = target;
             foreach (KeyValuePair<string, Action<object, object>> step in Plans.GetOrAdd(Tuple.Create(sourceType, targetType), key => BuildPlan(key.Item1, key.Item2)))
@@ -228,18 +202,8 @@ namespace Brarovo.Card.Presentation.Otis
         /// </summary>
         private static Type FindConcreteType(Type sourceType, Type declaredType)
         {
-            string name = SimpleName(sourceType);
-            Type[] types;
-            try
-            {
-                types = declaredType.Assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException ex)
-            {
-                types = ex.Types.Where(t => t != null).ToArray();
-            }
-            return types
-                .Where(t => !t.IsAbstract && !t.ContainsGenericParameters && SimpleName(t) == name && declaredType.IsAssignableFrom(t)
+            return declaredType.Assembly.GetTypes()
+                .Where(t => !t.IsAbstract && !t.ContainsGenericParameters && t.Name == sourceType.Name && declaredType.IsAssignableFrom(t)
                     && (t.Namespace == declaredType.Namespace || (IsDomain(t) && IsDomain(declaredType))))
                 .OrderBy(t => t.Namespace == declaredType.Namespace ? 0 : 1)
                 .FirstOrDefault() ?? declaredType;
@@ -250,13 +214,7 @@ namespace Brarovo.Card.Presentation.Otis
             var steps = new List<KeyValuePair<string, Action<object, object>>>();
             foreach (PropertyInfo property in targetType.GetProperties(Instance).Where(p => p.GetIndexParameters().Length == 0))
             {
-                if (steps.Any(step => step.Key == property.Name))
-                {
-                    continue;
-                }
-                PropertyInfo declared = property.DeclaringType.GetProperty(property.Name,
-                    BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-                MethodInfo setter = (declared ?? property).GetSetMethod(true);
+                MethodInfo setter = property.GetSetMethod(true);
                 if (setter == null)
                 {
                     continue;
@@ -352,12 +310,7 @@ namespace Brarovo.Card.Presentation.Otis
             {
                 return null;
             }
-            Domain.BO.EntitiesManager manager = Domain.BO.EntitiesManager.Current;
-            if (manager == null)
-            {
-                throw new InvalidOperationException(string.Format("no running EntitiesManager to load {0} {1}", type.Name, guid));
-            }
-            return manager.GetById(type, guid.Value);
+            return Domain.BO.EntitiesManager.Current.GetById(type, guid.Value);
         }
     }
 }

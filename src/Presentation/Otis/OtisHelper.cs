@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Brarovo.Card.Presentation.Otis
 {
-    /// <summary>Entry points of the mapping (DESIGN.md §6).</summary>
+    /// <summary>Entry points of the mapping: properties copied by name, entity references as their ids.</summary>
     public static class OtisHelper
     {
         /// <summary>

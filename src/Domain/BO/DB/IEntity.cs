@@ -6,8 +6,6 @@ namespace Brarovo.Card.Domain.BO.DB
     {
         Guid Id { get; }
 
-        bool IsDeleted { get; }
-
         void MarkDeleted(bool deleted);
     }
 }

@@ -10,7 +10,6 @@ namespace Brarovo.Card.Domain.BO.Replication
         {
             InstanceId = instanceId;
             Revision = revision;
-            Items = new Dictionary<Guid, long>();
         }
 
         public Dictionary<Guid, long> Items { get; set; }

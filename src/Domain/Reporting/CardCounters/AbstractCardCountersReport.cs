@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.Reporting.CardCounters
     public abstract class AbstractCardCountersReport<TItem>
         where TItem : AbstractCardCountersItem
     {
-        protected AbstractCardCountersReport()
-        {
-            Items = new List<TItem>();
-        }
-
         public List<Guid> AccessorGroups { get; set; }
 
         public List<Guid> CounterTypes { get; set; }

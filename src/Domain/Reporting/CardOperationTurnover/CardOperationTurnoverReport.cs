@@ -14,7 +14,6 @@ namespace Brarovo.Card.Domain.Reporting.CardOperationTurnover
             CardTypesFilter = new List<Guid>();
             OrganizationsFilter = new List<Guid>();
             CardsFilter = new List<Guid>();
-            Items = new List<CardOperationTurnoverItem>();
         }
 
         public DateTime From { get; private set; }

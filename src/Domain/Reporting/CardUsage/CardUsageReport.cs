@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.CardUsage
 {
     public class CardUsageReport
     {
-        public CardUsageReport()
-        {
-            Items = new List<CardUsageItem>();
-        }
-
         public DateTime DateFrom { get; set; }
 
         public DateTime DateTo { get; set; }

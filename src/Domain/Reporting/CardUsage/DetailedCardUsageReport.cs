@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.Reporting.CardUsage
 {
     public class DetailedCardUsageReport
     {
-        public DetailedCardUsageReport()
-        {
-            Items = new List<DetailedCardUsageItem>();
-        }
-
         public DateTime DateFrom { get; set; }
 
         public DateTime DateTo { get; set; }

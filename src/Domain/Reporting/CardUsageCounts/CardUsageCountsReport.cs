@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.CardUsageCounts
 {
     public class CardUsageCountsReport
     {
-        public CardUsageCountsReport()
-        {
-            Items = new List<CardUsageCountsItem>();
-        }
-
         public List<Guid> AccessorGroups { get; set; }
 
         public List<Guid> Services { get; set; }

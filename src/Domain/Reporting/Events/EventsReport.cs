@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.Reporting.Events
 {
     public class EventsReport
     {
-        public EventsReport()
-        {
-            Items = new List<Event>();
-        }
-
         public List<int> EventCodes { get; set; }
 
         public DateTime DateFrom { get; set; }

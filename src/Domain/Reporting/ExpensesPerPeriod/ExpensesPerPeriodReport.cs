@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.ExpensesPerPeriod
 {
     public class ExpensesPerPeriodReport
     {
-        public ExpensesPerPeriodReport()
-        {
-            Items = new List<ExpensesPerPeriodItem>();
-        }
-
         public DateTime DateFrom { get; set; }
 
         public DateTime DateTo { get; set; }

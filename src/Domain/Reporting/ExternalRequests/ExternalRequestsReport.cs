@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.Reporting.ExternalRequests
 {
     public class ExternalRequestsReport
     {
-        public ExternalRequestsReport()
-        {
-            Items = new List<ExternalServiceRequest>();
-        }
-
         public DateTime DateFrom { get; set; }
 
         public DateTime DateTo { get; set; }

@@ -6,11 +6,6 @@ namespace Brarovo.Card.Domain.Reporting.OperationsList
 {
     public class OperationsListReport
     {
-        public OperationsListReport()
-        {
-            Items = new List<OperationsListItem>();
-        }
-
         public DateTime DateFrom { get; set; }
 
         public DateTime DateTo { get; set; }

@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.OrganizationCounters
 {
     public class OrganizationCountersReport
     {
-        public OrganizationCountersReport()
-        {
-            Items = new List<OrganizationCountersItem>();
-        }
-
         public List<Guid> CounterTypes { get; set; }
 
         public List<OrganizationCountersItem> Items { get; set; }

@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.SoldCards
 {
     public class SoldCardsReport
     {
-        public SoldCardsReport()
-        {
-            Items = new List<SoldCardsItem>();
-        }
-
         public List<Guid> AccessorGroups { get; set; }
 
         public DateTime DateFrom { get; set; }

@@ -5,11 +5,6 @@ namespace Brarovo.Card.Domain.Reporting.Visits
 {
     public class VisitsReport
     {
-        public VisitsReport()
-        {
-            Items = new List<VisitsItem>();
-        }
-
         public List<Guid> AccessorGroups { get; set; }
 
         public DateTime DateFrom { get; set; }

@@ -2,7 +2,6 @@ namespace Brarovo.Card.Presentation.Otis.Assembler
 {
     public enum AssemblyType
     {
-        FullAssembly,
-        LightAssembly
+        FullAssembly
     }
 }

@@ -70,6 +70,9 @@ namespace Brarovo.Card.Tests
             var oldClient = data.Service.GetClients().Single(c => c.Code == "OLD" + data.Code);
             Assert.Equal(oldClient.Id, imported["I4"].OwnerId);
             Assert.Single(data.Service.GetOrganizations(), o => o.Name == "Org " + data.Code);
+            var unnamed = Row("I8", null, "1");
+            unnamed.Client = new ClientImportInfo { Name = "No code", Organization = new OrganizationImportInfo { ExternalId = "NONAME" + data.Code } };
+            Assert.Equal(1, data.Service.ImportCards(new List<CardImportInfo> { unnamed }, default(FilterType)));
             var unknownGroup = Row("I6", null, "1");
             unknownGroup.GroupName = "No such type";
             Assert.ThrowsAny<FaultException>(() => data.Service.ImportCards(new List<CardImportInfo> { Row("I7", null, "1"), unknownGroup }, default(FilterType)));
@@ -98,6 +101,10 @@ namespace Brarovo.Card.Tests
             Assert.ThrowsAny<FaultException>(() => data.Service.UpdateCardsByImportInfo(
                 new List<CardImportInfo> { Row("U1", "C1" + data.Code, "5"), Row("U9", "C1" + data.Code, "6") }, AssociationStrategy.CLIENT_CODE));
             Assert.Equal(11, data.Service.GetAccessor("U1X" + data.Code).Counters.Single().Value);
+
+            data.Service.ImportCards(new List<CardImportInfo> { Row("U3", "C1" + data.Code, "3") }, default(FilterType));
+            data.Service.UpdateCardsByImportInfo(new List<CardImportInfo> { Row("U4", "C1" + data.Code, "44") }, AssociationStrategy.CLIENT_CODE);
+            Assert.Equal(44, data.Service.GetAccessor("U4" + data.Code).Counters.Single().Value);
         }
 
         [Fact]

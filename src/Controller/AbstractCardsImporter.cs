@@ -79,7 +79,7 @@ namespace Brarovo.Card.Presentation.Controller
         protected Client GetOrCreateClient(ClientImportInfo info, IDictionary<string, Organization> orgsByNames, IDictionary<string, Client> clientsByCodes)
         {
             Client client;
-            if (clientsByCodes.ContainsKey(info.Code))
+            if (info.Code != null && clientsByCodes.ContainsKey(info.Code))
             {
                 client = clientsByCodes[info.Code];
             }
@@ -87,11 +87,14 @@ namespace Brarovo.Card.Presentation.Controller
             {
                 client = FillClient(new Client(), info);
                 entitiesManager.AddEntity(client);
-                clientsByCodes[client.Code] = client;
+                if (client.Code != null)
+                {
+                    clientsByCodes[client.Code] = client;
+                }
             }
             if (info.Organization != null)
             {
-                if (orgsByNames.ContainsKey(info.Organization.Name))
+                if (info.Organization.Name != null && orgsByNames.ContainsKey(info.Organization.Name))
                 {
                     client.Organization = orgsByNames[info.Organization.Name];
                 }
@@ -101,7 +104,10 @@ namespace Brarovo.Card.Presentation.Controller
                     entitiesManager.AddEntity(organization);
                     client.Organization = organization;
 
-                    orgsByNames[client.Organization.Name] = client.Organization;
+                    if (organization.Name != null)
+                    {
+                        orgsByNames[client.Organization.Name] = client.Organization;
+                    }
                 }
             }
             else

@@ -13,7 +13,7 @@ using Organization = Brarovo.Card.Domain.BO.Organization;
 
 namespace Brarovo.Card.Presentation.Controller {
   internal class CardsUpdater : AbstractCardsImporter {
-    private static readonly ILog Log = LogManager.GetLogger(typeof(CardsImporter));
+    private static readonly ILog Log = LogManager.GetLogger(typeof(CardsUpdater));
 
     protected readonly Func<EntitiesManager, ICollection<CardImportInfo>,
                             IDictionary<CardImportInfo, CardAccessor>> associationStrategy;
@@ -82,7 +82,7 @@ namespace Brarovo.Card.Presentation.Controller {
         IList<CardAccessor> cardsByClientCodes = repository.GetCardsByClientCodes(clientsByCodes.Keys);
         foreach (CardAccessor card in cardsByClientCodes) {
           String code = card.Owner.Code;
-          if (clientsByCodes.ContainsKey(code)) {
+          if (clientsByCodes.ContainsKey(code) && !toUpdate.ContainsKey(clientsByCodes[code])) {
             toUpdate.Add(clientsByCodes[code], card);
           }
         }
@@ -128,6 +128,11 @@ namespace Brarovo.Card.Presentation.Controller {
 
         var cardsNumberDict = new Dictionary<String, CardImportInfo>();
         foreach (CardImportInfo info in cards) {
+          if (cardsNumberDict.ContainsKey(info.Number)) {
+            throw new BusinessProcessException(
+                "Card with number " + info.Number + " already processed",
+                "В пакете обновления обнаружено две карты с одним и тем же номером: " + info.Number);
+          }
           cardsNumberDict.Add(info.Number, info);
         }
 

@@ -349,6 +349,10 @@ namespace Brarovo.Card.Presentation.Controller
 
         protected virtual void ExecuteOperationsForAccessor(IList<GroupServiceExecutionDescription> services, Domain.BO.Accessor accessor)
         {
+            if(services == null)
+            {
+                return;
+            }
             int index = 0;
             foreach(var service in services)
             {

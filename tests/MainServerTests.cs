@@ -4,7 +4,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
+using Brarovo.Card.Domain.BO.Replication;
 using Brarovo.Card.Presentation.DTO;
+using Brarovo.Card.Presentation.Helpers;
 using Xunit;
 
 namespace Brarovo.Card.Tests
@@ -32,6 +35,7 @@ namespace Brarovo.Card.Tests
             Assert.Equal(pos.InstanceName, answer.InstanceName);
             Assert.False(answer.IsBanned);
             Assert.Contains(data.Service.GetAllRegisteredServers(), s => s.Id == pos.InstanceId && !s.IsSelf && s.Version == "1.0");
+            Assert.Null(data.Service.GetUpdatedRegistrationInfo(new RegistrationInfo { InstanceName = "No id" }));
         }
 
         [Fact]
@@ -74,7 +78,40 @@ namespace Brarovo.Card.Tests
             Assert.Subset(seen, new HashSet<Guid>(cards.Select(c => c.Id)));
             Assert.True(parts >= 3);
             data.Service.RemoveAccessor(cards[0].Id);
-            Assert.Equal(cards[0].Id, data.Service.GetNomenclature(revision, pos).Cards.Single().Id);
+            Nomenclature removed = data.Service.GetNomenclature(revision, pos);
+            Assert.Equal(cards[0].Id, removed.Cards.Single().Id);
+
+            Nomenclature idle = data.Service.GetNomenclature(removed.RevisionInfo, pos);
+            data.Service.RemoveOrganization(data.Organization.Id);
+            Nomenclature changed = data.Service.GetNomenclature(removed.RevisionInfo, pos);
+            Assert.Equal(data.Organization.Id, changed.Organizations.Single().Id);
+            Assert.Empty(data.Service.GetNomenclature(changed.RevisionInfo, pos).Organizations);
+            Assert.Equal(removed.RevisionInfo.Revision, idle.RevisionInfo.Revision);
+        }
+
+        [Fact]
+        public void PartsAddedWhileOthersAreCleanedOrReadAreKept()
+        {
+            var cache = new CountedPartCache();
+            var instance = Guid.NewGuid();
+            var adders = Enumerable.Range(0, 4).Select(t => Task.Run(() =>
+            {
+                for (int i = 0; i < 50000; i++)
+                {
+                    cache.AddPart(instance, new ReplicationPart(instance, 1, i, new List<Guid>()));
+                }
+            })).ToArray();
+            var cleaner = Task.Run(() =>
+            {
+                while (!adders.All(a => a.IsCompleted))
+                {
+                    cache.DeleteLessThanRevision(instance, 1);
+                    cache.GetPartByRevisionAndPart(instance, 1, -1);
+                }
+            });
+
+            Task.WaitAll(adders.Concat(new[] { cleaner }).ToArray());
+            Assert.Equal(200000, cache.Count(instance));
         }
 
         [Fact]
@@ -190,6 +227,14 @@ namespace Brarovo.Card.Tests
         private Domain.BO.ExternalServiceRequest Stored(Guid id)
         {
             return fixture.Server.EntitiesManager.GetById<Domain.BO.ExternalServiceRequest>(id);
+        }
+
+        private class CountedPartCache : ReplicationPartCache
+        {
+            public int Count(Guid instanceId)
+            {
+                return PartsByInstances[instanceId].Count;
+            }
         }
 
         private static void WaitFor(Func<bool> condition)

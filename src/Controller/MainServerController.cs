@@ -45,7 +45,7 @@ namespace Brarovo.Card.Presentation.Controller
 
         private static readonly SemaphoreSlim FreeReplicationCall = new SemaphoreSlim(10);
 
-        private static readonly Lazy<Nomenclature> EmptyNomenclature = new Lazy<Nomenclature>(
+        private static readonly Func<Nomenclature> EmptyNomenclature =
             () => GetNomenclature(new List<Client>(),
                                   new List<Organization>(),
                                   new List<AccountType>(),
@@ -56,8 +56,7 @@ namespace Brarovo.Card.Presentation.Controller
                                   new List<ScheduledTask>(),
                                   new List<CounterType>(),
                                   null,
-                                  0),
-            LazyThreadSafetyMode.PublicationOnly);
+                                  0);
 
         [NotNull]
         public ReplicationPermanentPartCache ReplicationPermanentPartCache { get; set; }
@@ -439,7 +438,7 @@ namespace Brarovo.Card.Presentation.Controller
             ReplicationPart part = null;
             var entityIdsInAllParts = new HashSet<Guid>();
             ReplicationPartCache.DeleteAll(instanceId);
-            ReplicationPartCache.DeleteAll(instanceId);
+            ReplicationPermanentPartCache.DeleteAll(instanceId);
 
             var context = EntitiesUpdateContext.Instance;
             long revision = context.GetMinUnsavedRevision();
@@ -519,7 +518,7 @@ namespace Brarovo.Card.Presentation.Controller
 
             entityIds = entityIdsInAllParts.Any() ? entityIdsInAllParts.ToArray() : null;
             return part == null
-                       ? revisionInfo
+                       ? (entityIds == null ? revisionInfo : new RevisionInfo { Revision = revision })
                        : new RevisionInfo { Revision = part.Revision, DataPartNumber = part.Part };
         }
 
@@ -552,7 +551,7 @@ namespace Brarovo.Card.Presentation.Controller
 
         private Nomenclature GetEmptyNomenclature(RevisionInfo revisionInfo)
         {
-            var nomenclature = EmptyNomenclature.Value;
+            var nomenclature = EmptyNomenclature();
             nomenclature.Revision = revisionInfo.Revision;
             nomenclature.RevisionInfo = revisionInfo;
 
@@ -881,6 +880,11 @@ namespace Brarovo.Card.Presentation.Controller
             {
                 var currenttime = DateTime.Now;
                 RegisteredServer instance = RegisterServerIfNecessary(info);
+                if (instance == null)
+                {
+                    return;
+                }
+
                 if (replication)
                 {
                     instance.WhenLastEntitiesReplicated = currenttime;

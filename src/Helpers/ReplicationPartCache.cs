@@ -16,13 +16,15 @@ namespace Brarovo.Card.Presentation.Helpers
 		public void DeleteLessThanRevision(Guid instanceId, long revision)
 		{
             var parts = PartsByInstances.GetOrAdd(instanceId, createNewPart);
-			if (!parts.Any())
-			{
-				return;
-			}
+		    lock (parts)
+		    {
+			    if (!parts.Any())
+			    {
+				    return;
+			    }
 
-		    parts = parts.Where(part => part.Revision >= revision).ToList();
-		    PartsByInstances.AddOrUpdate(instanceId, parts,(id, oldParts) => parts);
+		        parts.RemoveAll(part => part.Revision < revision);
+		    }
 		}
 
 		public void DeleteAll(Guid instanceId)
@@ -34,7 +36,10 @@ namespace Brarovo.Card.Presentation.Helpers
         public void AddPart(Guid instanceId, T part)
         {
             var parts = PartsByInstances.GetOrAdd(instanceId, createNewPart);
-		    parts.Add(part);
+		    lock (parts)
+		    {
+		        parts.Add(part);
+		    }
         }
 	}
 
@@ -45,7 +50,10 @@ namespace Brarovo.Card.Presentation.Helpers
             List<ReplicationPart> parts;
             if (PartsByInstances.TryGetValue(instanceId, out parts))
             {
-                return parts.FirstOrDefault(part => part.Revision == revision && part.Part == partNum);
+                lock (parts)
+                {
+                    return parts.FirstOrDefault(part => part.Revision == revision && part.Part == partNum);
+                }
 		    }
             return null;
 		}
@@ -58,7 +66,10 @@ namespace Brarovo.Card.Presentation.Helpers
             List<ReplicationPermanentPart> parts;
             if (PartsByInstances.TryGetValue(instanceId, out parts))
             {
-                return parts.FirstOrDefault(part => part.Revision == revision);
+                lock (parts)
+                {
+                    return parts.FirstOrDefault(part => part.Revision == revision);
+                }
             }
             return null;
         }

@@ -415,7 +415,7 @@ namespace Brarovo.Card.Presentation.Controller
         {
             return new FaultException<CardServiceFault>(
                 new CardServiceFault(service, operation, errorMessage, exception == null ? null : exception.StackTrace),
-                new FaultReason(new FaultReasonText(string.Format(mainFrontMessage+" {0}{1}",
+                new FaultReason(new FaultReasonText(string.Format("{0} {1}{2}", mainFrontMessage,
                         string.IsNullOrEmpty(frontMessage) ? @"" : Environment.NewLine,
                         frontMessage ?? ""), CultureInfo.GetCultureInfo("ru-ru")))
                 );

@@ -429,7 +429,7 @@ namespace Brarovo.Card.Presentation.Controller
 
 		private ServiceResponse ProcessService(Guid id, string accessor, string organization, string operation, decimal value)
 		{
-			return ProcessService(id, accessor, organization, operation, value,
+			return ProcessService(id, organization, accessor, operation, value,
 			                      () => Repositories.Organization.GetUniqueByExternalId<Domain.BO.Organization>(organization),
 			                      () => Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessor));
 		}
@@ -542,7 +542,14 @@ namespace Brarovo.Card.Presentation.Controller
 					}
 					AbortRequest(request, null);
 				});
-			RunSafeTransactedScoped(action, "Невозможно отменить {0}.", request);
+			try
+			{
+				EntitiesManager.RunTransactedScoped(action);
+			}
+			catch(Exception e)
+			{
+				throw WrapException(e, "Невозможно отменить {0}.", request);
+			}
 			return true;
 		}
 

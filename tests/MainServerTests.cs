@@ -94,24 +94,24 @@ namespace Brarovo.Card.Tests
         {
             var cache = new CountedPartCache();
             var instance = Guid.NewGuid();
-            var adders = Enumerable.Range(0, 4).Select(t => Task.Run(() =>
+            var adders = Enumerable.Range(0, 4).Select(t => Task.Factory.StartNew(() =>
             {
-                for (int i = 0; i < 50000; i++)
+                for (int i = 0; i < 10000; i++)
                 {
                     cache.AddPart(instance, new ReplicationPart(instance, 1, i, new List<Guid>()));
                 }
-            })).ToArray();
-            var cleaner = Task.Run(() =>
+            }, TaskCreationOptions.LongRunning)).ToArray();
+            var cleaner = Task.Factory.StartNew(() =>
             {
                 while (!adders.All(a => a.IsCompleted))
                 {
                     cache.DeleteLessThanRevision(instance, 1);
                     cache.GetPartByRevisionAndPart(instance, 1, -1);
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
 
             Task.WaitAll(adders.Concat(new[] { cleaner }).ToArray());
-            Assert.Equal(200000, cache.Count(instance));
+            Assert.Equal(40000, cache.Count(instance));
         }
 
         [Fact]

@@ -168,13 +168,13 @@ namespace Brarovo.Card.Presentation.Controller
                 FreeReplicationCall.Release();
                 if (result && nomenclature != null && nomenclature.GetSize() > 1)
                 {
-                    LOG.DebugFormat("Nomenclature for [{0}] with revision [{1}] loaded at {2} ms.", registrationInfo.ToString2(), revisionInfo, stopWatch.ElapsedMilliseconds);
-                    LOG.DebugFormat("Send:{0}", nomenclature.ToString2());
+                    LOG.DebugFormat("Nomenclature for [{0}] with revision [{1}] loaded at {2} ms.", registrationInfo.ToLogString(), revisionInfo, stopWatch.ElapsedMilliseconds);
+                    LOG.DebugFormat("Send:{0}", nomenclature.ToLogString());
                 }
 
                 if (!result)
                 {
-                    LOG.ErrorFormat("Can not load nomenclature for [{0}] with revision [{1}].Elapsed: {2}ms", registrationInfo.ToString2(), revisionInfo, stopWatch.ElapsedMilliseconds);
+                    LOG.ErrorFormat("Can not load nomenclature for [{0}] with revision [{1}].Elapsed: {2}ms", registrationInfo.ToLogString(), revisionInfo, stopWatch.ElapsedMilliseconds);
                 }
             }
 
@@ -229,17 +229,17 @@ namespace Brarovo.Card.Presentation.Controller
                                               continue;
                                           }
 
-                                          T externalServiceRequest = assembler.AssembleFrom(dto);
+                                          T entity = assembler.AssembleFrom(dto);
 
                                           if (additionalAction != null)
                                           {
-                                              additionalAction(externalServiceRequest);
+                                              additionalAction(entity);
                                           }
 
-                                          LOG.DebugFormat("Adding {0}: {1}", typeof(T), externalServiceRequest);
+                                          LOG.DebugFormat("Adding {0}: {1}", typeof(T), entity);
 
-                                          EntitiesManager.AddEntity(externalServiceRequest);
-                                          LOG.DebugFormat("{0} added with id: {1}", typeof(T), externalServiceRequest.Id);
+                                          EntitiesManager.AddEntity(entity);
+                                          LOG.DebugFormat("{0} added with id: {1}", typeof(T), entity.Id);
                                       }
                                   }
                               },
@@ -399,7 +399,7 @@ namespace Brarovo.Card.Presentation.Controller
                 result = new List<Guid>();
                 EntitiesManager.RunTransacted(() =>
                                               {
-                                                  AddPermanentNomencalturePart(instanceId, revision, result);
+                                                  AddPermanentNomenclaturePart(instanceId, revision, result);
                                                   result.AddRange(part.Items);
                                               });
             }
@@ -408,7 +408,7 @@ namespace Brarovo.Card.Presentation.Controller
             return part == null ? revisionInfo : revision;
         }
 
-        private void AddPermanentNomencalturePart(Guid instanceId, RevisionInfo revision, ICollection<Guid> result)
+        private void AddPermanentNomenclaturePart(Guid instanceId, RevisionInfo revision, ICollection<Guid> result)
         {
             var permanentPart = ReplicationPermanentPartCache.GetPartByRevision(instanceId, revision.Revision);
             if (permanentPart == null)
@@ -475,27 +475,27 @@ namespace Brarovo.Card.Presentation.Controller
                 {
                     part = new ReplicationPart(instanceId, revision, 0, new List<Guid>());
                     var parts = new List<ReplicationPart> { part };
-                    var result2 = part;
+                    var lastPart = part;
 
                     long size = ImportDataPartSize;
                     size = size <= 0 ? long.MaxValue : size;
                     long partSize = permanentEntities.Count < size ? permanentEntities.Count : size;
                     long partIndex = part.Part;
-                    foreach (var permanentEntitieId in partableEntities.Keys)
+                    foreach (var partableEntityId in partableEntities.Keys)
                     {
                         var currentIndex = partSize / size;
                         if (currentIndex > partIndex)
                         {
                             partIndex = currentIndex;
-                            result2 = new ReplicationPart
+                            lastPart = new ReplicationPart
                             {
                                 InstanceId = instanceId,
                                 Revision = revision,
                                 Part = partIndex
                             };
-                            parts.Add(result2);
+                            parts.Add(lastPart);
                         }
-                        result2.Items.Add(permanentEntitieId);
+                        lastPart.Items.Add(partableEntityId);
                         partSize++;
                     }
 
@@ -540,10 +540,10 @@ namespace Brarovo.Card.Presentation.Controller
             entities.AddRange(EntitiesManager.GetIdsByRevision<ServiceType>(revisionInfo.Revision));
             entities.AddRange(Repositories.CounterType.GetIdsByRevision<CounterType>(revisionInfo.Revision));
             entities.AddRange(Repositories.ScheduledTask.GetIdsByRevision<ScheduledTask>(revisionInfo.Revision));
-            var sysMaintenance = EntitiesManager.GetIdsByRevision<SystemServicesRegister>(revisionInfo.Revision);
-            if (sysMaintenance != null && sysMaintenance.Any())
+            var servicesRegisters = EntitiesManager.GetIdsByRevision<SystemServicesRegister>(revisionInfo.Revision);
+            if (servicesRegisters != null && servicesRegisters.Any())
             {
-                entities.Add(sysMaintenance.First().Key, sysMaintenance.First().Value);
+                entities.Add(servicesRegisters.First().Key, servicesRegisters.First().Value);
             }
 
             return entities;
@@ -703,7 +703,7 @@ namespace Brarovo.Card.Presentation.Controller
                 List<DTO.AccessorGroup> bscAccessorGroups = OtisHelper.AssembleFrom<DTO.AccessorGroup, Domain.BO.AccessorGroup>(accessorGroups);
 
                 var bscCardAccessors = new List<DTO.CardAccessor>();
-                var bscOtherAccessors = new List<Brarovo.Card.Presentation.DTO.Accessor>();
+                var bscOtherAccessors = new List<DTO.Accessor>();
                 if (accessors != null)
                 {
                     foreach (var accessor in accessors)
@@ -715,22 +715,22 @@ namespace Brarovo.Card.Presentation.Controller
                         }
                         else
                         {
-                            bscOtherAccessors.Add(OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.Accessor, Domain.BO.Accessor>(accessor));
+                            bscOtherAccessors.Add(OtisHelper.AssembleFrom<DTO.Accessor, Domain.BO.Accessor>(accessor));
                         }
                     }
                 }
 
-                List<Brarovo.Card.Presentation.DTO.Service> bscServices = OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.Service, Domain.BO.Service>(services);
-                List<Brarovo.Card.Presentation.DTO.ServiceType> bscServiceTypes = OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.ServiceType, Domain.BO.ServiceType>(serviceTypes);
+                List<DTO.Service> bscServices = OtisHelper.AssembleFrom<DTO.Service, Domain.BO.Service>(services);
+                List<DTO.ServiceType> bscServiceTypes = OtisHelper.AssembleFrom<DTO.ServiceType, Domain.BO.ServiceType>(serviceTypes);
                 List<DTO.ScheduledTask> bscScheduledTasks = OtisHelper.AssembleFrom<DTO.ScheduledTask, Domain.BO.ScheduledTask>(scheduledTasks);
                 DTO.SystemServicesRegister bscServicesRegister = null;
                 if (servicesRegister != null)
                 {
                     bscServicesRegister = new DTO.SystemServicesRegister
                     {
-                        SystemActivationService = OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.Service, Domain.BO.Service>(servicesRegister.SystemActivationService),
-                        SystemDeactivationService = OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.Service, Domain.BO.Service>(servicesRegister.SystemDeactivationService),
-                        SystemBlockService = OtisHelper.AssembleFrom<Brarovo.Card.Presentation.DTO.Service, Domain.BO.Service>(servicesRegister.SystemBlockService),
+                        SystemActivationService = OtisHelper.AssembleFrom<DTO.Service, Domain.BO.Service>(servicesRegister.SystemActivationService),
+                        SystemDeactivationService = OtisHelper.AssembleFrom<DTO.Service, Domain.BO.Service>(servicesRegister.SystemDeactivationService),
+                        SystemBlockService = OtisHelper.AssembleFrom<DTO.Service, Domain.BO.Service>(servicesRegister.SystemBlockService),
                         Id = servicesRegister.Id
                     };
                 }

@@ -69,7 +69,7 @@ namespace Brarovo.Card.Presentation.Controller
             return result;
         }
 
-        public static string ToString2([NotNull] this Nomenclature nomenclature)
+        public static string ToLogString([NotNull] this Nomenclature nomenclature)
         {
             var sb = new StringBuilder();
 
@@ -121,7 +121,7 @@ namespace Brarovo.Card.Presentation.Controller
             return sb.ToString();
         }
 
-        public static string ToString2([NotNull] this RegistrationInfo registrationInfo)
+        public static string ToLogString([NotNull] this RegistrationInfo registrationInfo)
         {
             return string.Format("InstanceId:{0} InstanceName:{1} Version:{2} IsBanned:{3} BanReason:{4}",
                                  registrationInfo.InstanceId, registrationInfo.InstanceName, registrationInfo.Version,
@@ -295,7 +295,7 @@ namespace Brarovo.Card.Presentation.Controller
         {
             Log.DebugFormat("Trying to add group of cards: {0}", config);
 
-            var accessors = new List<Domain.BO.CardAccessor> {};
+            var accessors = new List<Domain.BO.CardAccessor>();
             var activityStatus = config.Activate ? Domain.BO.ActivityStatus.ACTIVE : Domain.BO.ActivityStatus.NOT_ACTIVE;
             var cardActivationDate = config.Activate ? null : config.ActivationDate;
             var creationDate = DateTime.Now;
@@ -436,7 +436,7 @@ namespace Brarovo.Card.Presentation.Controller
             {
                 throw CreateFaultException("Cannot remove system service",
                                            string.Format("Невозможно удалить системную операцию {0}",
-                                                         String.IsNullOrEmpty(service.Name) ? ("") : service.Name));
+                                                         String.IsNullOrEmpty(service.Name) ? "" : service.Name));
             }
 
             Log.DebugFormat("Request to remove service {0}.", id);

@@ -11,11 +11,11 @@ namespace Brarovo.Card.Presentation.Helpers
 	public abstract class ReplicationPartCacheBase<T> where T : ReplicationPartBase
 	{
 		protected readonly ConcurrentDictionary<Guid, List<T>> PartsByInstances = new ConcurrentDictionary<Guid, List<T>>();
-        private readonly Func<Guid, List<T>> createNewPart = guid => new List<T>(100);
+        private readonly Func<Guid, List<T>> createPartList = guid => new List<T>(100);
 
 		public void DeleteLessThanRevision(Guid instanceId, long revision)
 		{
-            var parts = PartsByInstances.GetOrAdd(instanceId, createNewPart);
+            var parts = PartsByInstances.GetOrAdd(instanceId, createPartList);
 		    lock (parts)
 		    {
 			    if (!parts.Any())
@@ -35,7 +35,7 @@ namespace Brarovo.Card.Presentation.Helpers
 
         public void AddPart(Guid instanceId, T part)
         {
-            var parts = PartsByInstances.GetOrAdd(instanceId, createNewPart);
+            var parts = PartsByInstances.GetOrAdd(instanceId, createPartList);
 		    lock (parts)
 		    {
 		        parts.Add(part);

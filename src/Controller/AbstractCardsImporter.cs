@@ -51,9 +51,8 @@ namespace Brarovo.Card.Presentation.Controller
 
         protected CardAccessor CreateNotSavedCard(CardImportInfo info, IDictionary<string, Organization> orgsByNames, IDictionary<string, Client> clientsByCodes)
         {
-            DateTime now = DateTime.Now;
             CardAccessor card = FillCard(new CardAccessor(), info);
-            card.CreationDate = now;
+            card.CreationDate = DateTime.Now;
             if (info.Client != null)
             {
                 card.Owner = GetOrCreateClient(info.Client, orgsByNames, clientsByCodes);

@@ -58,9 +58,7 @@ namespace Brarovo.Card.Presentation.Controller
                 {
                     var entity = EntitiesManager.GetById<Source>(id);
                     var assembler = AssemblerLocator.GetAssembler<Target, Source>();
-                    var dto = assembler.AssembleFrom(entity);
-
-                    return dto;
+                    return assembler.AssembleFrom(entity);
                 }
             }, @"Невозможно получить объект по идентификатору.");
         }
@@ -135,7 +133,7 @@ namespace Brarovo.Card.Presentation.Controller
         {
             var assembler = AssemblerLocator.GetAssembler<Target, Source>();
             ValidateAssemblerNotNull(assembler);
-            var dto = CallSafe(() =>
+            return CallSafe(() =>
             {
                 var entity = EntitiesManager.GetById<Source>(id);
                 using (OtisHelper.InBatch())
@@ -143,7 +141,6 @@ namespace Brarovo.Card.Presentation.Controller
                     return assembler.AssembleFrom(entity);
                 }
             }, @"Невозможно получить данные.");
-            return dto;
         }
 
         #endregion

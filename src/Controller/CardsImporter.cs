@@ -80,14 +80,14 @@ namespace Brarovo.Card.Presentation.Controller
                     ValidateGroupNames(cardsByGroup, groups);
                     // Relies on each card already having the Id under which InitObjectsToImport
                     // stored its values.
-                    Action<CardAccessor> acc = (accessor) => SetCounterValues(counterValues[accessor.Id], accessor, counterTypeByName);
+                    Action<CardAccessor> setCounterValues = accessor => SetCounterValues(counterValues[accessor.Id], accessor, counterTypeByName);
 
                     foreach (var groupName in cardsByGroup.Keys)
                     {
                         List<CardAccessor> accessors = cardsByGroup[groupName];
                         AddCards(
                             entitiesManager, groups[groupName].Id, accessors,
-                            new Action<CardAccessor>[] {acc});
+                            new Action<CardAccessor>[] {setCounterValues});
                         cardsImported += accessors == null ? 0 : accessors.Count;
                     }
                 });

@@ -229,8 +229,7 @@ namespace Brarovo.Card.Presentation.Controller
 			                                           		{
 			                                           			throw CreateFaultException(
 																	String.Format("Request values not equals. Stored - {0}, requested - {1}.", request.Value, value),
-																	String.Format(
-																		"Невозможно отменить операцию. Возможна отмена только последней финансовой операции."));
+																	"Невозможно отменить операцию. Возможна отмена только последней финансовой операции.");
 			                                           		}
 			                                           	});
 			return AbortLastWithValidation(null, accessorExternalId, validator);
@@ -310,8 +309,7 @@ namespace Brarovo.Card.Presentation.Controller
 			{
 				throw new ArgumentException(@"Organization id can't be empty.", "organizationExternal");
 			}
-			var emptyGuid = Guid.Empty;
-			if(emptyGuid.Equals(accessorGroupId))
+			if(Guid.Empty.Equals(accessorGroupId))
 			{
 				throw new ArgumentException(@"Accessor Group id can't be empty.", "accessorGroupId");
 			}
@@ -413,8 +411,7 @@ namespace Brarovo.Card.Presentation.Controller
 
         protected virtual Domain.BO.Accessor GetAccessor(Guid? accessorId, string accessorExternalId)
         {
-			Domain.BO.Accessor result = accessorId == null ? Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessorExternalId) : EntitiesManager.GetById<Domain.BO.Accessor>(accessorId.Value);
-        	return result;
+			return accessorId == null ? Repositories.Accessor.GetUniqueByExternalId<Domain.BO.Accessor>(accessorExternalId) : EntitiesManager.GetById<Domain.BO.Accessor>(accessorId.Value);
 		}
 
 		#endregion
@@ -491,8 +488,7 @@ namespace Brarovo.Card.Presentation.Controller
 			{
 				result.AddRange(additionalActions);
 			}
-			var orderIndex1 = orderIndex;
-			result.Add(sr => sr.OrderIndex = orderIndex1);
+			result.Add(sr => sr.OrderIndex = orderIndex);
 			return result;
 		}
 
@@ -600,12 +596,11 @@ namespace Brarovo.Card.Presentation.Controller
             Log.DebugFormat("Services found - {0}", services.Count);
 	        FillAuthorizedClient(authClient, accessor);
             authClient.AvailableServices = new List<AuthorizedService>();
-	        AuthorizedService authService;
             using(OtisHelper.InBatch())
 	        {
                 foreach (var service in services)
                 {
-                    authService = new AuthorizedService
+                    var authService = new AuthorizedService
 	                    {
 	                        MaxLimit = GetLeftMinValue(service, accessor),
 	                        UsesLeft = GetLeftUsesValue(service, accessor),

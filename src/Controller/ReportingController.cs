@@ -54,7 +54,7 @@ namespace Brarovo.Card.Presentation.Controller
 
         protected virtual Domain.DAL.ISessionManager ReadOnlySessionManager { get; set; }
 
-        private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof (ReportingController));
+        private static readonly ILog Log = LogManager.GetLogger(typeof (ReportingController));
 
         protected ReportingController() {}
 
@@ -69,7 +69,7 @@ namespace Brarovo.Card.Presentation.Controller
         public ICollection<ServiceRequest> GetServiceOperationHistoryByPeriod(DateTime from, DateTime to)
         {
             var assembler = AssemblerLocator.GetAssembler<ServiceRequest, Domain.BO.ServiceRequest>();
-            ValidateAssemblerNotNull<ServiceRequest, Domain.BO.ServiceRequest>(assembler);
+            ValidateAssemblerNotNull(assembler);
 
             var result = CallSafe(
                 () =>
@@ -100,15 +100,15 @@ namespace Brarovo.Card.Presentation.Controller
 
             switch (type)
             {
-                case (ExpensesPerPeriodReportType.GroupedByDay):
+                case ExpensesPerPeriodReportType.GroupedByDay:
                     ExpensesPerDayReportBuilder.FillReport(settingsBo);
                     break;
 
-                case (ExpensesPerPeriodReportType.GroupedByMonth):
+                case ExpensesPerPeriodReportType.GroupedByMonth:
                     ExpensesPerMonthReportBuilder.FillReport(settingsBo);
                     break;
 
-                case (ExpensesPerPeriodReportType.Common):
+                case ExpensesPerPeriodReportType.Common:
                     ExpensesWithoutDetalizationReportBuilder.FillReport(settingsBo);
                     break;
 
@@ -263,7 +263,7 @@ namespace Brarovo.Card.Presentation.Controller
             where ReportBo : Domain.Reporting.CardCounters.AbstractCardCountersReport<ItemBo>
             where ItemBo : Domain.Reporting.CardCounters.AbstractCardCountersItem
             where ReportDto : AbstractCardCountersReport<ItemDto>
-            where ItemDto : Brarovo.Card.Presentation.DTO.AbstractCardCountersItem
+            where ItemDto : DTO.AbstractCardCountersItem
         {
 
             reportBo.AccessorGroups = report.AccessorGroups;

@@ -6,9 +6,9 @@ using Xunit;
 
 namespace Brarovo.Card.Tests
 {
-    /// <summary>Reports of part 2 (issue 8).</summary>
+    /// <summary>Counter, turnover, sold-card, usage-count and visit reports.</summary>
     [Collection("server")]
-    public class ReportTests2
+    public class CounterAndTurnoverReportTests
     {
         private static readonly DateTime Today = DateTime.Today;
 
@@ -16,7 +16,7 @@ namespace Brarovo.Card.Tests
 
         private readonly List<Guid> mine;
 
-        public ReportTests2(ServerFixture fixture)
+        public CounterAndTurnoverReportTests(ServerFixture fixture)
         {
             data = new TestData(fixture.Service);
             mine = new List<Guid> { data.Group.Id };

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Brarovo.Card.Tests
 {
-    /// <summary>Reports of part 1 (issue 7).</summary>
+    /// <summary>Operation history, expenses, card usage, events, external request and operations-list reports.</summary>
     [Collection("server")]
     public class ReportTests
     {
